@@ -86,7 +86,7 @@ namespace talrinix
 
             // One WEBINFO is reused for every menu and cleared before each fetch, so status and
             // error text from one service never carry over to the next.
-            WEBINFO info = new WEBINFO("z1v");
+            global::WEBINFO info = new global::WEBINFO("z1v");
 
             foreach (SUPPORTBBS bbs in m_val.m_supportbbs)
             {
@@ -163,7 +163,7 @@ namespace talrinix
             return;
         }
         //------------------------------------------------------------
-        public bool getboardlist(SUPPORTBBS bbs, WEBINFO info, bool child)
+        public bool getboardlist(SUPPORTBBS bbs, global::WEBINFO info, bool child)
         {
             //
             // BBSMENUから板一覧を取得し加工する処理
@@ -182,7 +182,7 @@ namespace talrinix
             string bbsmenutext = App.Setting.m_tmpdir + bbsname + "_bbsmenusave.html";
             if (info == null)
             {
-                info = new WEBINFO("z1v");
+                info = new global::WEBINFO("z1v");
             }
             // Clearing m_backup keeps a value from an earlier use of the reused WEBINFO out of
             // this read.
@@ -854,7 +854,7 @@ namespace talrinix
             {
                 return null;
             }
-            BOARDDATA tgt = m_boarddic5ch.getboardbyid(boardid);
+            BOARDDATA tgt = m_boarddic5ch?.getboardbyid(boardid);   // 5chメニュー未取得ならnull
             if (tgt == null)
             {
                 return null;
@@ -1185,7 +1185,7 @@ namespace talrinix
             string bbsname = boardinfo.getbbsname();
             string boardid = boardinfo.getboardid();
             string boardurl = boardinfo.m_url + "subject.txt";
-            BOARDLIST.WEBINFO info = new BOARDLIST.WEBINFO("z1v");
+            global::WEBINFO info = new global::WEBINFO("z1v");
             info.m_backup = null;
             if(ASSIST.readhtml(
                 boardurl,
@@ -2504,7 +2504,7 @@ namespace talrinix
             // Throws if the board id is unknown, because the lookup result is used without a null
             // check.
             string boardurl = getboarddatabyid(boardid, bbsname).m_url + "subject.txt";
-            WEBINFO webinfo = new WEBINFO("z1v");
+            global::WEBINFO webinfo = new global::WEBINFO("z1v");
             webinfo.m_backup = null;
             if (ASSIST.readhtml(
                 boardurl,

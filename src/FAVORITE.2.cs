@@ -204,6 +204,9 @@ namespace talrinix
       set { }
     }
 
+    // The same values as the ICON_* constants below, under the names the tree view's converter uses.
+    public enum LOGICALTYPE { DIR_OPEN = ICON_FOLDERO, DIR_CLOSE = ICON_FOLDERC, THREAD = ICON_THREAD, THREAD_UPD = ICON_UPDATE, THREAD_DROP = ICON_DROPPED, BOARD = ICON_BOARD }
+
     public const int ICON_NONE = 0;        //アイコンを表示しない
     public const int ICON_THREAD = 1;      //スレアイコン
     public const int ICON_UPDATE = 2;      //未読スレアイコン

@@ -387,6 +387,7 @@ namespace talrinix
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             if ( m_abort ) return;
+            App.m_requestquit = true;
             if ( !closeapp() ) e.Cancel = true;
         }
 

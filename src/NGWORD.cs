@@ -48,6 +48,8 @@ namespace talrinix
         public const byte PLACE_MAIL = 32;
         public const byte PLACE_IDTIME = 32;
         public const byte PLACE_ALL = 255;
+        // The write history's preview is the sent text, checked as PLACE_WRITERES (as sendlog.cs does).
+        public enum NGWORD_MODE : byte { WRITEHISTORY = PLACE_WRITERES }
 
         /// <summary>
         /// N・Gワード検索処理、hitworkのngwprocess=0でないデータを対象に処理
@@ -775,9 +777,8 @@ namespace talrinix
                     to.m_board.Add(tmp);
                 }
             }
-            // This rebuilds this object's m_enableboard from this object's m_board; the target's
-            // list is not rebuilt.
-            converttoenableboard();
+            // 複製先の板リストを m_board から作り直す
+            to.converttoenableboard();
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 namespace talrinix
 {
 	// スレッド閲覧履歴管理
-	public class OPENHIST
+	public class OPENHIST : THREADHIST_PARENT
 	{
 												// UIモデル
 		private UC_OPENHIST		m_uc;

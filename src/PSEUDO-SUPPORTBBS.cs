@@ -20,8 +20,6 @@ using Xceed.Wpf.AvalonDock.Controls;
 using Xceed.Wpf.AvalonDock.Layout;
 using Xceed.Wpf.AvalonDock.Layout.Serialization;
 using Xceed.Wpf.Toolkit;
-using CefSharp;
-using CefSharp.Wpf;
 
 
 

@@ -39,7 +39,8 @@ namespace talrinix {
 		public RESWRITE(RESTAB tgt, RESPANE parent) {
 			// The board's setting text is read once, when the dialog state is built. The pane not
 			// passed in is taken from App, so both panes are always set.
-			SETTINGTXT settingtxt = tgt.getboardclass().readsettingtxt(false, true);
+			// 読めなかった時(null)は板の既定値のSETTINGTXTを使う 
+			SETTINGTXT settingtxt = tgt.getboardclass().readsettingtxt(false, true) ?? tgt.getboardclass().m_settingtxt;
 			m_val = new VAL_RESWRITE(this, tgt, settingtxt);
 			m_val.m_sendhist = m_sendlog;
 			m_respane = parent;
@@ -48,7 +49,7 @@ namespace talrinix {
 
 		// 新規スレ 
 		public RESWRITE(THREADTAB tgt, THREADPANE parent) {
-			SETTINGTXT settingtxt = tgt.getboardinfo().readsettingtxt(false, true);
+			SETTINGTXT settingtxt = tgt.getboardinfo().readsettingtxt(false, true) ?? tgt.getboardinfo().m_settingtxt;
 			m_val = new VAL_RESWRITE(this, tgt, settingtxt);
 			m_val.m_sendhist = m_sendlog;
 			m_threadpane = parent;

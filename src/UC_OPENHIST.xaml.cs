@@ -6,13 +6,20 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
+// 既読スレ・書込履歴（UC_OPENHISTを共用）の親
+public interface THREADHIST_PARENT
+	{
+	void search(string text, bool dirup, bool regular);
+	void openlog(THREADHIST_DATA target);
+	}
+
 public partial class UC_OPENHIST : UserControl
 	{
-	private OPENHIST m_parent;
+	private THREADHIST_PARENT m_parent;
 	private THREADHIST_BASE m_val;
 	private bool m_atfirst = true;
 
-	public UC_OPENHIST(OPENHIST parent, Grid target, THREADHIST_BASE val)
+	public UC_OPENHIST(THREADHIST_PARENT parent, Grid target, THREADHIST_BASE val)
 		{
 		InitializeComponent();
 
@@ -109,7 +116,7 @@ public partial class UC_OPENHIST : UserControl
 
 	private void CHK_NODUP_Click(object sender, RoutedEventArgs e)
 		{
-		// The checkbox is not bound, so the change is flagged here to have the history saved.
+		// The change is flagged here to have the history saved.
 		m_val.m_modified = true;
 		}
 	private void DG_OPENHIST_ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -239,7 +246,10 @@ public partial class UC_OPENHIST : UserControl
 
 		DataGridRow row = (DataGridRow)sender;
 		// Each row gets its own tooltip instance when it loads.
-		row.ToolTip = new TOOLTIP_OPENHIST();
+		if (row.DataContext is THREADHIST_DATA && ((THREADHIST_DATA)row.DataContext).m_iswritehist)
+			row.ToolTip = new TOOLTIP_WRITEHIST();
+		else
+			row.ToolTip = new TOOLTIP_OPENHIST();
 		}
 	}
 }

@@ -776,9 +776,9 @@ namespace talrinix
 				comment.Clear();
 				BOARDDATA boarddata = App.m_boardclass.getboarddatabyid( searchfrom.m_boardid, searchfrom.m_bbsname );
 				if( m_val.m_searchtitle ) { comment.Add( searchfrom.m_name ); }
-				// The board name is taken from the global board table. The result of
-				// getboarddatabyid is used without a null check.
-				if( m_val.m_searchboardname ) { comment.Add( boarddata.m_boardname ); }
+				// The board name is taken from the global board table. Folders and unknown boards
+				// have no board data and are matched on the other fields only.
+				if( m_val.m_searchboardname && boarddata != null ) { comment.Add( boarddata.m_boardname ); }
 				if( GENERAL.searchstring( m_val.m_regular, comment, name, true, true, true ) != null )
 				{
 					tgt = searchfrom;
