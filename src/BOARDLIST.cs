@@ -1095,6 +1095,7 @@ namespace talrinix
 
             board.m_newthread = 0;
             board.m_updatedthread = 0;
+            board.m_reading = true;     // quitthreadread が待つ読み込み中フラグ
             //
             // ログフォルダのIDファイルを作成
             //

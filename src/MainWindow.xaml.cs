@@ -141,6 +141,8 @@ namespace talrinix
             App.m_statusbar = new STATUSBAR(this);
 	        App.m_logpane = new LOG(this, WINDOW_LOG);
 	        App.m_boardclass = new BOARDLIST(this, WINDOW_BOARD);
+	        // NGワードの板指定は板一覧ができてから読み込んだ板リストに変換する
+	        foreach(NGWORDDATA ngw in NGWORD.m_ngword.m_list)  ngw.converttoenableboard();
 	        App.m_openhist = new OPENHIST(this, WINDOW_OPENLOG);
 	        App.m_writehist = new WRITEHIST(this, WINDOW_SENDLOG);
 	        App.m_threadpane = new THREADPANE(this, WINDOW_THREAD);

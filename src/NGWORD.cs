@@ -724,8 +724,8 @@ namespace talrinix
         {
             init();
             // m_board is empty at this point, so this only starts m_enableboard empty.
-            // XmlSerializer fills m_board later, so after loading a file converttoenableboard must
-            // be called again.
+            // XmlSerializer fills m_board later; after loading, MainWindow.startapp converts each
+            // rule once the board list exists.
             converttoenableboard();
 
         }

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 namespace talrinix
 {
 	// スレッド閲覧履歴管理
-	public class OPENHIST : THREADHIST_PARENT
+	public class OPENHIST
 	{
 												// UIモデル
 		private UC_OPENHIST		m_uc;
@@ -18,11 +18,19 @@ namespace talrinix
 
 		// ファイル名定義
 		private const string FILE_OPENHIST = "openhist.xml";
+		private string m_file;				// 履歴ファイル名（書込履歴は別ファイル）
+		private bool m_iswritehist;			// 書込履歴の一覧か
 
 		// コンストラクタ＆デストラクタ
 
-		public OPENHIST(MainWindow main, Grid target)
+		public OPENHIST(MainWindow main, Grid target) : this(main, target, FILE_OPENHIST, false)
 		{
+		}
+
+		protected OPENHIST(MainWindow main, Grid target, string file, bool iswritehist)
+		{
+			m_file = file;
+			m_iswritehist = iswritehist;
 			// A missing or unreadable file falls back to an empty history.
 			if(!loadopenhist())
 			{
@@ -75,7 +83,7 @@ namespace talrinix
 		// スレッド閲覧履歴のロード
 		private bool loadopenhist()
 		{
-			string filename = App.Setting.m_settingdir + FILE_OPENHIST;
+			string filename = App.Setting.m_settingdir + m_file;
 			if(!File.Exists(filename))										// 第一にファイルが存在するか
 			{
 				MessageBox.Show("スレッド閲覧履歴ファイルが見つかりません。新規作成します\n(" + filename + ")", "z1v");
@@ -122,9 +130,9 @@ namespace talrinix
 
 			foreach(THREADHIST_DATA th in m_val.m_list)
 			{
-				// The write-history flag is reset for every entry on load and is not kept between
-				// runs.
-				th.m_iswritehist = false;
+				// The write-history flag is not saved; it is set on load from the list the file
+				// belongs to.
+				th.m_iswritehist = m_iswritehist;
 			}
 			m_val.updateseqno();
 
@@ -141,12 +149,12 @@ namespace talrinix
 			// Nothing is written when neither the history nor the header changed.
 			if(!m_val.m_modified && !headerchanged){ return true; }
 
-			string filename = App.Setting.m_settingdir + FILE_OPENHIST;
+			string filename = App.Setting.m_settingdir + m_file;
 			try
 			{
 				// The previous file is copied to the tmp directory before being overwritten; a
 				// failed copy only shows a warning and the save still goes ahead.
-				File.Copy(filename, App.Setting.m_tmpdir + FILE_OPENHIST, true);
+				File.Copy(filename, App.Setting.m_tmpdir + m_file, true);
 			}
 			catch(Exception e)
 			{

@@ -104,9 +104,9 @@ namespace talrinix
             //開いているスレッドの中から同一のURLを探す
             foreach (RESTAB r in m_openedthread)
             {
-                // External pages are matched on m_boardid holding the URL, while searchexpagetab
-                // and searchexpagetabindex match on m_url.
-                if (r.m_boardid != url) continue;
+                // External pages keep their URL in m_url, as searchexpagetab and
+                // searchexpagetabindex match it.
+                if (r.m_url != url) continue;
 
                 target = r;
                 break;

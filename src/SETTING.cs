@@ -45,9 +45,9 @@ namespace talrinix
             {
                 try
                 {
-                    // Deleting the layout file makes the next start fall back to the default
-                    // layout.
-                    File.Delete(basedir + LAYOUTFILENAME);
+                    // Deleting the layout file (where it is saved and read) makes the next start
+                    // fall back to the default layout.
+                    File.Delete(App.Setting.m_settingdir + LAYOUTFILENAME);
                 }
                 catch (Exception ex)
                 {

@@ -6,20 +6,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-// 既読スレ・書込履歴（UC_OPENHISTを共用）の親
-public interface THREADHIST_PARENT
-	{
-	void search(string text, bool dirup, bool regular);
-	void openlog(THREADHIST_DATA target);
-	}
-
 public partial class UC_OPENHIST : UserControl
 	{
-	private THREADHIST_PARENT m_parent;
+	private OPENHIST m_parent;
 	private THREADHIST_BASE m_val;
 	private bool m_atfirst = true;
 
-	public UC_OPENHIST(THREADHIST_PARENT parent, Grid target, THREADHIST_BASE val)
+	public UC_OPENHIST(OPENHIST parent, Grid target, THREADHIST_BASE val)
 		{
 		InitializeComponent();
 

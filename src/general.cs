@@ -55,10 +55,10 @@ namespace talrinix
 			return (enc ?? Encoding.GetEncoding("shift_jis")).GetByteCount(s);
 		}
 
-		// 行数（空文字列は0行）
+		// 行数（空文字列も1行）
 		public static int getstrlines(string s, string nl)
 		{
-			if (s == null || s.Length == 0) return 0;
+			if (s == null) return 1;
 			int n = 1;
 			for (int pos = s.IndexOf(nl); pos >= 0; pos = s.IndexOf(nl, pos + nl.Length)) n++;
 			return n;
