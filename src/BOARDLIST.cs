@@ -541,10 +541,7 @@ namespace talrinix
             {
                 return false;
             }
-            // Substring takes a length as its second argument. Here that length is the end
-            // position, so the slice can run past the title text. With a large ownmark it can run
-            // past the end of the string and throw.
-            string bookmarks = bbsmenu.Substring(ownmark, bowmark).ToLower();
+            string bookmarks = bbsmenu.Substring(ownmark, bowmark - ownmark).ToLower();
             if (bookmarks.IndexOf(id) < 0)
             {
                 return false;
@@ -569,6 +566,7 @@ namespace talrinix
                 m_val.m_boardhist.Remove(searchtext);
             }
             m_val.m_boardhist.Insert(0, searchtext);
+            m_ui.CMB_THREADSEARCH.Text = searchtext;
             int i, listline;
             //------------------------------------------------------------
             //
@@ -995,7 +993,8 @@ namespace talrinix
         //------------------------------------------------------------
         public void focuspane()
         {
-            m_ui.Focus();
+            // UC_BOARDLIST自体はフォーカスを持てないので、ペインの最初のコントロールへ
+            m_ui.MoveFocus(new System.Windows.Input.TraversalRequest(System.Windows.Input.FocusNavigationDirection.First));
         }
         //------------------------------------------------------------
         public void focuslist()
@@ -1271,13 +1270,12 @@ namespace talrinix
                 // NG-word check. The local pass then treats them as live and does not add them
                 // again from logs.
                 livedat.Add(thisthread.m_datno);
-                // m_threadmax 0 means no limit. With a limit of N, only N-1 threads are added,
-                // because cnt is already increased before this check.
-                if (cnt < App.Setting.m_threadmax || App.Setting.m_threadmax == 0)
+                // m_threadmax 0 means no limit.
+                if (cnt <= App.Setting.m_threadmax || App.Setting.m_threadmax == 0)
                 {
-                    bool tgt = true;
+                    bool tgt = !ignore.Contains(thisthread.m_datno);
 
-                    ngw = NGWORD.ngword(thisthread.m_title, bbsname, null, 2, out title);
+                    ngw = NGWORD.ngword(thisthread.m_title, bbsname, boardid, 2, out title);
                     if (ngw != null)
                     {
                         switch (ngw.m_process)
@@ -1449,9 +1447,9 @@ namespace talrinix
                     System.Threading.Thread.Sleep(0);
                 }
                 bool ignorethreadlist = true;
-                // Local threads are added only when m_threadmax is set and the list is still under
-                // it. With m_threadmax 0, no local-only threads are added.
-                if(App.Setting.m_threadmax > 0 && thtab.m_threadlist.Count < App.Setting.m_threadmax)
+                // Local-only threads are not added once the list has reached m_threadmax (0 means no
+                // limit).
+                if(App.Setting.m_threadmax > 0 && thtab.m_threadlist.Count >= App.Setting.m_threadmax)
                 {
                     //
                     // 全体スレッド数が最大数に達している場合は登録できない
@@ -1599,7 +1597,7 @@ namespace talrinix
                             //
                             thread.m_title = NGWORD.ngwtitle(thread.m_title, bbsname, true, out ngignore);
 
-                            if (!ngignore && ignorethreadlist)
+                            if (!ngignore && ignorethreadlist && !ignore.Contains(thread.m_datno))
                             {
                                 thread.m_no = thtab.m_threadlist.Count + 1;
                                 // With no server data, the number of logged posts stands in for

@@ -107,7 +107,7 @@ namespace talrinix {
 					return;
 				}
 			//'g'キー
-			} else if (e.Key == Key.G) {
+			} else if ((e.Key == Key.System ? e.SystemKey : e.Key) == Key.G) {	// Altを押していると Key.System で届く
 				//'altキー'sage入力欄へのショートカット
 				if (GENERAL.isalt() == true) {
 					// Alt+G toggles the flag on the shared value object rather than on this

@@ -33,8 +33,8 @@ namespace talrinix
 			if (this.m_val.m_isrecaptcha) {
 				this.WEB_RESPONSE.Navigate(this.m_val.m_url);
 			} else if (this.m_val.m_response != null && this.m_val.m_response.Length > 0) {
-				// NavigateToString throws on an empty string.
-				this.WEB_RESPONSE.NavigateToString(this.m_val.m_response);
+				// bbs.cgiの応答はShift_JISを宣言しているので、その符号で渡す
+				this.WEB_RESPONSE.NavigateToStream(new System.IO.MemoryStream(App.m_encoding.GetBytes(this.m_val.m_response)));
 			}
 		}
 

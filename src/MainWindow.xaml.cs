@@ -420,21 +420,29 @@ namespace talrinix
 
 		private void MENU_KEYBOARD_BOARD_PANE_Click(object sender, RoutedEventArgs e)
 		{
+			AV_BOARD.IsSelected = true;	// 他のタブの裏にあれば前に出し、表示してからフォーカスする
+			UpdateLayout();
 			App.m_boardclass.focuspane();
 		}
 
 		private void MENU_KEYBOARD_BOARD_LIST_Click(object sender, RoutedEventArgs e)
 		{
+			AV_BOARD.IsSelected = true;
+			UpdateLayout();
 			App.m_boardclass.focuslist();
 		}
 
 		private void MENU_KEYBOARD_FAVORITE_PANE_Click(object sender, RoutedEventArgs e)
 		{
+			AV_FAVORITE.IsSelected = true;
+			UpdateLayout();
 			App.m_favpane.focuspane();
 		}
 
 		private void MENU_KEYBOARD_FAVORITE_LIST_Click(object sender, RoutedEventArgs e)
 		{
+			AV_FAVORITE.IsSelected = true;
+			UpdateLayout();
 			App.m_favpane.focuslist();
 		}
 

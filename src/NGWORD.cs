@@ -45,8 +45,8 @@ namespace talrinix
         public const byte PLACE_WRITERES = 4;
         public const byte PLACE_LOGDATA = 8;
         public const byte PLACE_HANDLENAME = 16;
-        public const byte PLACE_MAIL = 32;
-        public const byte PLACE_IDTIME = 32;
+        public const byte PLACE_MAIL = 64;      // 設定画面の「HN・日時・ID・メール」(0x10|0x40) と同じビット
+        public const byte PLACE_IDTIME = 64;
         public const byte PLACE_ALL = 255;
         // The write history's preview is the sent text, checked as PLACE_WRITERES (as sendlog.cs does).
         public enum NGWORD_MODE : byte { WRITEHISTORY = PLACE_WRITERES }
@@ -308,7 +308,7 @@ namespace talrinix
         public static string ngwdatetime(string datetime)
         {
             string repword;
-            // PLACE_IDTIME has the same value as PLACE_MAIL (32), so rules marked for either one
+            // PLACE_IDTIME has the same value as PLACE_MAIL (64), so rules marked for either one
             // apply here.
             NGWORD.ngword(datetime, null, null, NGWORD.PLACE_IDTIME, out repword);
             return repword;
@@ -696,8 +696,7 @@ namespace talrinix
                     str += "\n　　板名";
                 if ((m_target & NGWORD.PLACE_THREADTITLE) != 0)
                     str += "\n　　スレタイ";
-                // 80 is PLACE_LOGDATA (8) plus PLACE_HANDLENAME (16) plus bit 64. It does not
-                // include 32, so IDTIME/MAIL-only rules do not show this line.
+                // 80 is PLACE_HANDLENAME (16) plus PLACE_MAIL / PLACE_IDTIME (64).
                 ushort idtimemail = 80;
                 if ((m_target & idtimemail) != 0)
                     str += "\n　　HN/日時/ID/メール";

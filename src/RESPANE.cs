@@ -51,10 +51,8 @@ namespace talrinix
         //////////////////////
         public void close()
         {
-            if (m_reswrite != null)
-            {
-                m_reswrite.forceclose();
-            }
+            // The write window is static in RESWRITE, whichever pane opened it.
+            RESWRITE.forceclose();
             closethread(null, false);
             m_addrhist.copyto(App.Setting.m_addrhist.m_dic);
         }
@@ -137,6 +135,7 @@ namespace talrinix
             {
                 settabname(target);
                 settitle(target);
+                selecttab(target);
             }
             // The return value is always 0, whether the page was reused, opened, or failed and was
             // closed.
@@ -233,6 +232,9 @@ namespace talrinix
                     hdr += " @ " + boardname + "/" + ngword_bbsname + "\n(" + burl + ")";
                 }
                 App.m_logpane.addlog(hdr, true);
+
+                // 板一覧にない板のスレッドは開けない (板URLが見つからない)
+                if (burl == null) return -1;
 
                 //datを読んで表示
                 m_openedthread.Add(new RESTAB(bbsname, boardid, datno, this, m_main));

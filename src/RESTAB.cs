@@ -860,16 +860,16 @@ namespace talrinix
 				ngw = NGWORD.ngword(name, m_bbsname, m_boardid, 16, out resdata.m_hn);
 				if(ngw != null) createhtml_setskip(ngw, resdata);
 				
-				ngw = NGWORD.ngword(mail, m_bbsname, m_boardid, 32, out resdata.m_mail);
+				ngw = NGWORD.ngword(mail, m_bbsname, m_boardid, NGWORD.PLACE_MAIL, out resdata.m_mail);
 				if(ngw != null) createhtml_setskip(ngw, resdata);
 				
-				ngw = NGWORD.ngword(day, m_bbsname, m_boardid, 32, out resdata.m_datetime);
+				ngw = NGWORD.ngword(day, m_bbsname, m_boardid, NGWORD.PLACE_IDTIME, out resdata.m_datetime);
 				if(ngw != null) createhtml_setskip(ngw, resdata);
 				
-				ngw = NGWORD.ngword(id, m_bbsname, m_boardid, 32, out resdata.m_id);
+				ngw = NGWORD.ngword(id, m_bbsname, m_boardid, NGWORD.PLACE_IDTIME, out resdata.m_id);
 				if(ngw != null) createhtml_setskip(ngw, resdata);
 				
-				ngw = NGWORD.ngword(be, m_bbsname, m_boardid, 32, out resdata.m_be);
+				ngw = NGWORD.ngword(be, m_bbsname, m_boardid, NGWORD.PLACE_IDTIME, out resdata.m_be);
 				if(ngw != null) createhtml_setskip(ngw, resdata);
 				
 				ngw = NGWORD.ngword(resarray[3], m_bbsname, m_boardid, 4, out resdata.m_res);
@@ -920,7 +920,7 @@ namespace talrinix
 			{
 				foreach(var toresno in restemp.m_anchorto)
 				{
-					if(toresno <= 0) continue;
+					if(toresno <= 0 || toresno > m_reslist.Count) continue;
 					m_reslist[toresno-1].m_anchorfrom.Add(resno);
 				}
 				restemp.m_anchorto.Clear();
@@ -1580,7 +1580,7 @@ namespace talrinix
 			
 			for(int i = 1; i <= m_resmax; i++)
 			{
-				RESDATA	restemp = m_reslist[i-1];
+				RESDATA	restemp = new RESDATA(m_reslist[i-1].m_orgdata);	// 開いているタブのデータは書き換えない
 				spl = restemp.m_orgdata.Split(new string[]{"<>"}, StringSplitOptions.None);
 				if(spl.Length < 4) continue;
 				

@@ -69,7 +69,7 @@ namespace talrinix {
 		}
 
 		// 強制的に閉じさせる (on_closeが呼ばれなくなるので注意) 
-		public void forceclose() {
+		public static void forceclose() {
 			if (m_uc == null)
 				return;
 			// Closing this way skips on_close, so onclosedialog does not run and m_uc is not

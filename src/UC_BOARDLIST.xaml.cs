@@ -68,12 +68,12 @@ namespace talrinix
 			m_parent = parent;
 			m_val = val;
 
-			this.DataContext = m_val;
 			// The search history list is bound directly, so entries added to m_boardhist elsewhere
 			// show up in the combo without a refresh.
 			CMB_THREADSEARCH.ItemsSource = m_val.m_boardhist;		// 検索ログを登録
 			CMB_BOARD.ItemsSource = val.m_supportbbs;					// サポートTBSリストを設定
 			CMB_DISPMODE.ItemsSource = m_boarddispmodelist;
+			this.DataContext = m_val;	// after the lists, so the bound selections are found among the items
 
 			// オプションメニュー処理
 			GENERAL.adjustmenu( MENU_OPTION );

@@ -51,6 +51,9 @@ public partial class UC_OPENHIST : UserControl
 		}
 	public bool updateheaderxd()
 		{
+		// 一度も表示されていない一覧の幅は既定値のままなので保存しない
+		if (m_atfirst)
+			return false;
 		return m_val.updateheaderxd(DG_OPENHIST.Columns);
 		}
 

@@ -29,7 +29,7 @@ namespace talrinix
 			bool board = ok && tgt.issearchresult() == false;
 
 			BTN_RELOAD.IsEnabled = board;
-			BTN_NEWTHREAD.IsEnabled = board;
+			BTN_NEWTHREAD.IsEnabled = board && !RESWRITE.isbusy();
 			BTN_FILTER.IsEnabled = ok;
 			BTN_ADDFAV.IsEnabled = board;
 		}

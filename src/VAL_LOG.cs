@@ -43,10 +43,8 @@ namespace talrinix
             // ログ最大件数制御
             if (App.Setting.m_statuslogline > 0)
             {
-                // Because the check uses ">=", the list holds at most m_statuslogline - 1 lines.
-                // For example, a setting of 100 keeps 99 lines. A value of 0 or less means no
-                // limit.
-                while (m_logdata.Count >= App.Setting.m_statuslogline)
+                // A value of 0 or less means no limit.
+                while (m_logdata.Count > App.Setting.m_statuslogline)
                 {
                     m_logdata.RemoveAt(0);
                 }

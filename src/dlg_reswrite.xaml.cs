@@ -215,6 +215,9 @@ namespace talrinix {
 				}
 			}
 
+			// ✕で閉じたときもプレビューを閉じる
+			m_parent.closepreviewwindow();
+
 			// ウィンドウ位置とサイズ
 			App.Setting.m_writepos.X		= (int)Left;
 			App.Setting.m_writepos.Y		= (int)Top;

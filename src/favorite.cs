@@ -246,10 +246,14 @@ namespace talrinix
 					newth = m_list[m_list.Count - 1];
 				}
 			}
+			else if( sel.m_dir && addtochild )
+			{
+				// フォルダ選択状態: フォルダの中に追加する
+				sel.m_child.Add( new FAVORITE_THREAD( bbsname, boardid, datno, title, sel ) );
+				newth = sel.m_child[sel.m_child.Count - 1];
+			}
 			else
 			{
-				// When sel is a folder, nothing is inserted and newth stays null. The modified
-				// flag and the success message are still set below.
 				if( !sel.m_dir )
 				{
 					// スレッド選択状態
@@ -1025,12 +1029,12 @@ namespace talrinix
 		}
 
 		/// <summary>
-		/// This descends through last children to the deepest last item. An empty folder would
-		/// index -1 here, so a folder passed in must have children.
+		/// This descends through last children to the deepest last item. An empty folder is its
+		/// own deepest item.
 		/// </summary>
 		private FAVORITE_THREAD previtem_bottom( FAVORITE_THREAD tgt )
 		{
-			if( !tgt.m_dir )
+			if( !tgt.m_dir || tgt.m_child.Count == 0 )
 			{
 				return tgt;
 			}
@@ -1067,7 +1071,8 @@ namespace talrinix
 
 		public void focuspane()
 		{
-			m_uc.Focus();
+			// UC_FAVORITE自体はフォーカスを持てないので、ペインの最初のコントロールへ
+			m_uc.MoveFocus( new System.Windows.Input.TraversalRequest( System.Windows.Input.FocusNavigationDirection.First ) );
 		}
 
 		public void focuslist()

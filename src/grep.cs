@@ -290,7 +290,10 @@ namespace talrinix
       else
       {
         //それ以外の場合は消して最新の要素に追加
+        // 欄で選択中の要素を消すと欄が空になり、バインドで検索語も消えるので戻す
+        string word = m_searchword;
         m_hist.Remove(hist);
+        m_searchword = word;
         sw = true;
       }
       if (sw == true)
@@ -531,17 +534,17 @@ namespace talrinix
           body = body.Replace("<BR>", "\n");
           body = body.Replace("</a>", "");
           body = body.Replace("</A>", "");
-          // Only the first opening anchor tag in a post is removed; any later ones stay in the
-          // searched text.
           int p1 = body.IndexOf("<A", StringComparison.CurrentCultureIgnoreCase);
-          if (p1 >= 0)
+          while (p1 >= 0)
           {
             //aタグ消す
             int p2 = body.IndexOf(">", p1);
-            if (p2 >= 0)
+            if (p2 < 0)
             {
-              body = body.Remove(p1, p2 - p1 + 1);
+              break;
             }
+            body = body.Remove(p1, p2 - p1 + 1);
+            p1 = body.IndexOf("<A", p1, StringComparison.CurrentCultureIgnoreCase);
           }
           // In a body search the first post is kept as well, since the title check above does not
           // stop the loop for it.

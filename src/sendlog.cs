@@ -86,7 +86,6 @@ namespace talrinix
                 string title = NGWORD.ngwtitle(m_title, m_bbsname, true);
                 string bdname = NGWORD.ngwboardname(m_bbsname, m_boardname);
                 string hn;
-                // The filtered name is computed but the line below shows the raw m_hn.
                 NGWORD.ngword(m_hn, null, null, 16, out hn);
 
                 string ret = "";
@@ -98,7 +97,7 @@ namespace talrinix
                 ret += "[" + bdname + " / " + bname + "] " + title + "  ";
                 ret += m_datetime.ToString("yyyy/MM/dd HH:mm:ss");
                 // A tab separates the thread header from the name and mail part.
-                ret += "\t" + m_hn + " " + m_mail;
+                ret += "\t" + hn + " " + m_mail;
                 if (m_sage)
                 {
                     ret += " [sage]";

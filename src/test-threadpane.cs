@@ -345,6 +345,9 @@ namespace talrinix {
                         // Handlers go on the border, so the whole header area responds to
                         // middle-click and right-click, not only the text.
                         border.ContextMenu = m_tabcontext;
+                        // The tab loads again each time its pane is shown; a handler is added once.
+                        border.MouseUp -= this.onmouseup;
+                        border.ContextMenuOpening -= this.contextmenu_onopen;
                         border.MouseUp += new System.Windows.Input.MouseButtonEventHandler(this.onmouseup);
                         border.ContextMenuOpening += new System.Windows.Controls.ContextMenuEventHandler(this.contextmenu_onopen);
                         return;
@@ -356,6 +359,8 @@ namespace talrinix {
                 // instead.
                 tb.ContextMenu = m_tabcontext;
                 tb.ToolTip = dispname + " / " + NGWORD.ngwbbsname(bbsname);
+                tb.MouseUp -= this.onmouseup;
+                tb.ContextMenuOpening -= this.contextmenu_onopen;
                 tb.MouseUp += new System.Windows.Input.MouseButtonEventHandler(this.onmouseup);
                 tb.ContextMenuOpening += new System.Windows.Controls.ContextMenuEventHandler(this.contextmenu_onopen);
             };
