@@ -840,8 +840,7 @@ namespace talrinix
             {
                 return null;
             }
-            // The board URL already ends in '/', so the result contains "//SETTING.TXT".
-            url += "/SETTING.TXT";
+            url += "SETTING.TXT";
             return url;
         }
         //------------------------------------------------------------
