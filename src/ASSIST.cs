@@ -655,10 +655,12 @@ namespace talrinix
 			catch (WebException e)
 			{
 				// Non-2xx statuses arrive as WebException; when a response is attached, its status
-				// is kept and handled by the switch below like any other status.
+				// is kept and handled by the switch below like any other status, and the response
+				// is closed at the end like a successful one.
 				if (e.Response != null)
 				{
-					info.m_status = ((System.Net.HttpWebResponse)e.Response).StatusCode;
+					objWebRes = (System.Net.HttpWebResponse)e.Response;
+					info.m_status = objWebRes.StatusCode;
 					resultcode = 0;
 				}
 				else

@@ -497,6 +497,7 @@ namespace talrinix
                                                                     zen,
                                                                     logdiron
                                                                     ));
+                                                            bbscateboardcount += 1;
                                                         }
                                                     }
                                                     // bbscnt counts the lines processed. It is not the
@@ -2300,12 +2301,11 @@ namespace talrinix
                     return false;
                 }
             }
-            // The title bytes are copied from offset 0 with no bound check.
-            // convertinf_gettitlefromdat caps its titles at 192 bytes, but a title from the .inf
-            // is not capped and could overrun into the datno field.
+            // The title field is 192 bytes. convertinf_gettitlefromdat caps its titles at 192
+            // bytes; a longer title from the .inf is cut there so it can't overrun the datno field.
             data = Encoding.GetEncoding("shift-jis").GetBytes(inf.m_threaddata.m_title);
             
-            for (int cnt = 0; cnt < data.Length; cnt++)
+            for (int cnt = 0; cnt < data.Length && cnt < 192; cnt++)
             {
                 inf.m_indexbin[0 + cnt] = data[cnt];
             }

@@ -55,7 +55,7 @@ namespace talrinix
             if (cellspl != null && cellspl.Length >= 2)
             {
                 // 日付　20/04/10 形式　西暦の場合("20"付け足し)
-                if (cellspl[0][2] == '/')
+                if (cellspl[0].Length > 2 && cellspl[0][2] == '/')
                 {
                     cellspl[0] = "20" + cellspl[0];
                 }

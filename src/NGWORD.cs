@@ -296,7 +296,9 @@ namespace talrinix
         {
             string repword;
             // PLACE_ALL matches every rule that has any target bit set.
-            NGWORD.ngword(servername, bbsname, null, NGWORD.PLACE_ALL, out repword);
+            NGWORDDATA match = NGWORD.ngword(servername, bbsname, null, NGWORD.PLACE_ALL, out repword);
+            if (match != null && match.m_process == NGWORD.PROCESS_TRANSPARENT)
+                repword = "";
             return repword;
         }
 
@@ -310,7 +312,9 @@ namespace talrinix
             string repword;
             // PLACE_IDTIME has the same value as PLACE_MAIL (64), so rules marked for either one
             // apply here.
-            NGWORD.ngword(datetime, null, null, NGWORD.PLACE_IDTIME, out repword);
+            NGWORDDATA match = NGWORD.ngword(datetime, null, null, NGWORD.PLACE_IDTIME, out repword);
+            if (match != null && match.m_process == NGWORD.PROCESS_TRANSPARENT)
+                repword = "";
             return repword;
         }
 
@@ -325,7 +329,9 @@ namespace talrinix
             if (bbsname == null || bbsname.Trim().Length == 0)
                 bbsname = "2ch.sc";
             string repword;
-            NGWORD.ngword(bbsname, null, null, NGWORD.PLACE_IDTIME, out repword);
+            NGWORDDATA match = NGWORD.ngword(bbsname, null, null, NGWORD.PLACE_IDTIME, out repword);
+            if (match != null && match.m_process == NGWORD.PROCESS_TRANSPARENT)
+                repword = "";
             return repword;
         }
 
@@ -798,9 +804,8 @@ namespace talrinix
         {
             bool ret = false;
 
-            // m_enabletgtboard is not part of the comparison.
             if (m_regexp == dst.m_regexp && m_title == dst.m_title && m_ngword == dst.m_ngword && m_repword == dst.m_repword
-                && m_target == dst.m_target && m_process == dst.m_process &&
+                && m_target == dst.m_target && m_process == dst.m_process && m_enabletgtboard == dst.m_enabletgtboard &&
                  m_ignorecase == dst.m_ignorecase && m_ignorezh == dst.m_ignorezh && m_board.Count == dst.m_board.Count)
             {
                 int i = 0;

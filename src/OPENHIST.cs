@@ -42,8 +42,7 @@ namespace talrinix
 		// 終了（設定ファイルのセーブ）
 		public bool close()
 		{
-			saveopenhist();
-			return true;
+			return saveopenhist();
 		}
 
 		// リストへの新規追加
@@ -183,6 +182,7 @@ namespace talrinix
 					file.Close();
 					file = null;
 				}
+				MessageBox.Show("スレッド閲覧履歴ファイルの保存に失敗しました\n(" + filename + ")\n\n" + e.Message + "\n" + e.GetType(), "z1v");
 			}
 			return ret;
 		}

@@ -685,7 +685,7 @@ namespace talrinix
         public FAVORITE_THREAD addfavoritethread(RESTAB tgt, bool confirm)
         {
             FAVORITE_THREAD tfc = App.m_favpane.getselected();
-            return App.m_favpane.addfavoritethread(tgt, tfc, true, true);
+            return App.m_favpane.addfavoritethread(tgt, tfc, true, confirm);
         }
 
         public void changetab(TabItem ti)

@@ -631,7 +631,7 @@ namespace talrinix
 				inf.thiTitle = "";
 			}
 			
-			string[] opts = text.Split(new char[]{','});
+			string[] opts = text.Split(new char[]{','}, 3);	// タイトルの ',' は切らない
 			
 			int scrollpos;
 			if(!int.TryParse(opts[0], out scrollpos)) scrollpos = 0;
@@ -1075,12 +1075,12 @@ namespace talrinix
 					//<script と <img はタグとして扱わない
 					if(org.IndexOf("<script ", i, ignorecase) == i)
 					{
-						neword += "&gt;";
+						neword += "&lt;";
 						++i;
 					}
 					if(org.IndexOf("<img ", i, ignorecase) == i)
 					{
-						neword += "&gt;";
+						neword += "&lt;";
 						++i;
 					}
 					

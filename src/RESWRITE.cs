@@ -795,7 +795,6 @@ namespace talrinix {
 				case HttpStatusCode.SeeOther:
 					// アク禁・認証レスポンス
 					if (!inrecursive) {
-						writecommon(webRes, false);
 						// A 303 means the board wants the user to authenticate. If the user
 						// succeeds, the same post is sent once more with inrecursive set. A second
 						// 303 on that retry is treated as a cookie failure instead of looping

@@ -32,9 +32,8 @@ namespace talrinix
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(SETTING_DATA));
-                var stream = new FileStream(basedir + INIFILENAME, FileMode.Create);
-                serializer.Serialize(stream, settingstru, App.m_xmlns);
-                stream.Close();
+                using (var stream = new FileStream(basedir + INIFILENAME, FileMode.Create))
+                    serializer.Serialize(stream, settingstru, App.m_xmlns);
             }
             catch(Exception ex)
             {

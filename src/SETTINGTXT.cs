@@ -217,8 +217,8 @@ namespace talrinix
 				parts = oriter.ReadLine().Split(new char[] { '=' });
 				if (parts.Length == 2)
 				{
-					// Add throws on a repeated key; that exception ends read() with false.
-					m_configdata.Add(parts[0], parts[1]);
+					// A repeated key keeps its last value.
+					m_configdata[parts[0]] = parts[1];
 				}
 			}
 			oriter.Close();
@@ -394,9 +394,8 @@ namespace talrinix
 							res = request.GetResponse();
 							stream = res.GetResponseStream();
 							byte[] readBuf = new byte[ 1024 * 16 ];
-							// OpenOrCreate does not truncate, so a longer old file keeps its
-							// trailing bytes after a shorter download.
-							fileStream = new FileStream( fname, FileMode.OpenOrCreate );
+							// Create truncates a file left from an earlier download.
+							fileStream = new FileStream( fname, FileMode.Create );
 							while (true)
 							{
 								int count = stream.Read( readBuf, 0, readBuf.Length );
@@ -453,6 +452,7 @@ namespace talrinix
 
 							// 解析
 							string ext = null;
+							bool add = false;	// この看板を保持データに足すか
 							try
 							{
 								byte[] binary = File.ReadAllBytes( fname );
@@ -484,7 +484,7 @@ namespace talrinix
 							{
 								if (!istmp)
 								{
-									changed = true;
+									add = changed = true;
 								}
 								else
 								{
@@ -513,7 +513,7 @@ namespace talrinix
 											// content always gets the same name.
 											File.Move( fname, dir + bannerinfo.m_filehash + ext );
 											bannerinfo.m_filename = bannerinfo.m_filehash + ext;
-											changed = true;
+											add = changed = true;
 										}
 										catch (System.Exception ex)
 										{
@@ -535,8 +535,8 @@ namespace talrinix
 									}
 								}
 
-								// 変更があるなら保持データを足す
-								if (changed)
+								// 新しい看板なら保持データを足す
+								if (add)
 								{
 									m_storedbanner.adddata( bannerinfo );
 								}

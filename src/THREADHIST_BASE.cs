@@ -481,10 +481,11 @@ namespace talrinix
                     return;
                 }
             }
-            // A removal failure is reported to the user instead of being passed on.
+            // A removal failure, such as an entry no longer in the list (index -1), is reported to
+            // the user instead of being passed on.
             try
             {
-                m_list.Remove(tgt);
+                m_list.RemoveAt(m_list.IndexOf(tgt));
             }
             catch (Exception ex)
             {

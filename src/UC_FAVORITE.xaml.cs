@@ -348,9 +348,8 @@ namespace talrinix
 
             // ドロップ元の検出
             source = (FAVORITE_THREAD)e.Data.GetData(typeof(FAVORITE_THREAD));
-            // Items are compared by name, so dropping onto any item with the same name as the
-            // source does nothing, including onto itself.
-            if (target.m_name != source.m_name)
+            // Dropping an item onto itself does nothing.
+            if (target != source)
             {
                 bool into;
                 // This repeats the drag-over rule: a closed folder takes the item inside only when

@@ -42,12 +42,13 @@ public partial class UC_OPENHIST : UserControl
 
 	public void selectindex(int index)
 		{
-		// An index past the end is ignored; a negative one is passed on unchanged.
+		// An index past the end is ignored; a negative one clears the selection, with nothing to scroll to.
 		if (index >= DG_OPENHIST.Items.Count)
 			return;
 
 		DG_OPENHIST.SelectedIndex = index;
-		DG_OPENHIST.ScrollIntoView(DG_OPENHIST.SelectedItem);
+		if (DG_OPENHIST.SelectedItem != null)
+			DG_OPENHIST.ScrollIntoView(DG_OPENHIST.SelectedItem);
 		}
 	public bool updateheaderxd()
 		{
@@ -199,11 +200,10 @@ public partial class UC_OPENHIST : UserControl
 
 		THREADHIST_DATA threadhist = (THREADHIST_DATA)item.DataContext;
 
-		// Duplicates are removed only when a newer entry for the same board and thread number
-		// exists.
+		// The newest entry for the same board and thread number is kept and the others removed.
 		THREADHIST_DATA newerthread = m_val.searchnewerhist(threadhist.m_bbsname, threadhist.m_boardid, threadhist.m_datno);
 		if (newerthread != null)
-			m_val.deleteduphist(threadhist, true);
+			m_val.deleteduphist(newerthread, true);
 		}
 
 	private void contextmenu_onmarkhist(object sender, RoutedEventArgs e)			// マーク

@@ -105,6 +105,8 @@ public partial class UC_POPUP : UserControl
 		if (m_parent.getpopuprange(addr, range, true) == false)
 			return;
 
+		// A child still open from another anchor is closed before it is replaced.
+		closechildpopup();
 		m_childct = new Popup();
 		m_childct.PlacementTarget = TB_POPUP;
 		m_childct.Placement = PlacementMode.MousePoint;

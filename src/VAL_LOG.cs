@@ -15,6 +15,7 @@ namespace talrinix
         private LOG m_parent;
 
         public ObservableCollection<LOG1L> m_logdata { get; set; }
+        private readonly object m_loglock = new object();
 
         /// <summary>
         /// コンストラクタ
@@ -26,8 +27,8 @@ namespace talrinix
 
             m_logdata = new ObservableCollection<LOG1L>();
             // This allows the log collection to be changed from threads other than the UI thread
-            // while it stays bound.
-            BindingOperations.EnableCollectionSynchronization(m_logdata, new object());
+            // while it stays bound; every change takes the same lock.
+            BindingOperations.EnableCollectionSynchronization(m_logdata, m_loglock);
 
             // 初期値登録
             clearlog();
@@ -39,14 +40,17 @@ namespace talrinix
         /// <param name="text">追加文字列</param>
         public void addlog(string text)
         {
-            m_logdata.Add(new LOG1L(text));
-            // ログ最大件数制御
-            if (App.Setting.m_statuslogline > 0)
+            lock (m_loglock)
             {
-                // A value of 0 or less means no limit.
-                while (m_logdata.Count > App.Setting.m_statuslogline)
+                m_logdata.Add(new LOG1L(text));
+                // ログ最大件数制御
+                if (App.Setting.m_statuslogline > 0)
                 {
-                    m_logdata.RemoveAt(0);
+                    // A value of 0 or less means no limit.
+                    while (m_logdata.Count > App.Setting.m_statuslogline)
+                    {
+                        m_logdata.RemoveAt(0);
+                    }
                 }
             }
         }
@@ -94,7 +98,10 @@ namespace talrinix
         /// </summary>
         public void clearlog()
         {
-            m_logdata.Clear();
+            lock (m_loglock)
+            {
+                m_logdata.Clear();
+            }
         }
     }
 

@@ -128,6 +128,7 @@ namespace talrinix
 				// is asked only when something actually changed.
 				NGWORDDATA tmp = new NGWORDDATA();
 				storefrombindingtarget(tmp, false);
+				tmp.m_enabletgtboard = copyto.m_enabletgtboard;	// 板別適用は対象に直接バインドされている
 				if(copyto.isequal(tmp, false)){ return true; }
 				// The default button is No, so pressing Enter keeps the old rule and returns
 				// false.

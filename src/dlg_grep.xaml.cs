@@ -277,7 +277,13 @@ namespace talrinix
 					return;
 				}
 				e.Handled	= true;
-				this.grepexec();
+				// 検索中なら中断を問う (BTN_EXEC と同じ)
+				if (!this.m_val.m_searching) {
+					this.grepexec();
+				}
+				else {
+					this.quesabort();
+				}
 				return;
 			}
 		}

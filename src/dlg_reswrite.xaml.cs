@@ -131,11 +131,8 @@ namespace talrinix {
 		/// <param name="forceclose">強制終了</param>
 		public void closewindow(bool forceclose) {
 			// This flag is set before Close so that Window_Closing skips the discard confirmation.
+			// The banner image and the preview window are released there, once the close goes ahead.
 			m_val.m_forceclose	= forceclose;
-			// The banner image and the preview window are released here, so callers should close
-			// through this method rather than through Close alone.
-			m_banner.releaseimage();
-			m_parent.closepreviewwindow();
 			Close();
 		}
 
@@ -215,7 +212,8 @@ namespace talrinix {
 				}
 			}
 
-			// ✕で閉じたときもプレビューを閉じる
+			// 閉じると決まってから看板とプレビューを解放する
+			m_banner.releaseimage();
 			m_parent.closepreviewwindow();
 
 			// ウィンドウ位置とサイズ

@@ -548,7 +548,7 @@ namespace talrinix
 				 && ( title == null || nuitem.m_name == title )
 				 && ( bbsname == null || nuitem.m_bbsname == bbsname )
 				 && ( boardid == null || nuitem.m_boardid == boardid )
-				 && ( datno != 0 && nuitem.m_datno == datno ) )
+				 && ( nuitem.m_datno == datno ) )
 				{
 					ret = nuitem;
 				}

@@ -57,9 +57,7 @@ namespace talrinix
             set
             {
                 _datetime__ = value;
-                // This raises the change for m_sendres, not m_datetime, so bindings to the date
-                // are not refreshed by this setter.
-                OnPropertyChanged(() => m_sendres);
+                OnPropertyChanged(() => m_datetime);
             }
         }
         private string _hn__;

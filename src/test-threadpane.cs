@@ -299,9 +299,9 @@ namespace talrinix {
 
         // スレッド一覧を閉じる 引数は選択している状態にしておく
         public void closeboard(THREADTAB target) {
-            // A null target means "close every tab". Each pass closes whatever tab is first.
+            // A null target means "close every tab". A tab that can't close yet stays open.
             if (target == null) {
-                while (m_openedboard.Count > 0) closeboard(m_openedboard[0]);
+                foreach (var tab in new List<THREADTAB>(m_openedboard)) closeboard(tab);
                 return;
             }
             if (target.iscloseok() == false) return;
@@ -400,8 +400,8 @@ namespace talrinix {
                 if (tabitem.Content is UC_THREADTAB) {
                     var searchtab = ((UC_THREADTAB)tabitem.Content).getparent();
                     if (searchtab == null) continue;
-                    // Tabs are matched by search key, and the first match wins.
-                    if (searchtab.m_searchkey == tab.m_searchkey) { tabindex = i; break; }
+                    // Tabs are matched by the tab itself; two search tabs can share a key.
+                    if (searchtab == tab) { tabindex = i; break; }
                 }
             }
             return tabindex;
