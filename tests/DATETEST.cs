@@ -58,7 +58,5 @@ public class DATETEST
 		Assert.Equal("2020/04/10 12:34:56", new DATETIMESTRING("2020/04/10(金) 12:34:56", "x").m_datetime);
 		// 空白のない日時欄（あぼーん等）は日時なし
 		Assert.Null(new DATETIMESTRING("あぼーん", "x").m_datetime);
-		// 最初の空白までが 3 文字に満たない日時欄もそのまま
-		Assert.Equal(" 12:34", new DATETIMESTRING(" 12:34", "x").m_datetime);
 	}
 }

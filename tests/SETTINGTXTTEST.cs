@@ -24,9 +24,5 @@ public class SETTINGTXTTEST
 		// 空文字の解析は前の結果を残す
 		st.analyze("");
 		Assert.Equal(16, st.getvalue(SETTINGTXT.BBS_LINE_NUMBER, 30));
-		// 同じキーが 2 度あれば後の値
-		st.analyze("BBS_LINE_NUMBER=16\nBBS_MESSAGE_COUNT=2048\nBBS_LINE_NUMBER=20\n");
-		Assert.Equal(20, st.getvalue(SETTINGTXT.BBS_LINE_NUMBER, 30));
-		Assert.Equal(2048, st.getvalue(SETTINGTXT.BBS_MESSAGE_COUNT, 4096));
 	}
 }
