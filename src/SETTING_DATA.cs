@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 namespace talrinix
 {
     /// <summary>
-    /// XMLסؐݒ
+    /// 設定ファイル(setting.xml)の内容
     /// </summary>
     public class SETTING_DATA
     {

@@ -19,7 +19,7 @@ namespace talrinix
         {
             m_main = main;
 
-            //^uύX̂ߏ
+            //表示を初期化
             main.STATUSBAR_DETAIL.Content = "";
             // Both items start with an empty string rather than null, because statusbar and
             // getstatusbarstr call Content.ToString() without a null check.
@@ -48,7 +48,7 @@ namespace talrinix
             }
             if (sbar.Content.ToString() == mes)
             {
-                //ѓe[XςłΏoVȂ
+                //同じ文字列なら更新しない
                 return false;
             }
             sbar.Content = mes;

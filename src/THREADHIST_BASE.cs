@@ -17,8 +17,8 @@ namespace talrinix
 
 
     /// <summary>
-    /// X bVr[
-    /// bVrڍאݒXMLt@C
+    /// スレッド履歴の基本クラス
+    /// 履歴と設定をXMLファイルに保存する
     /// </summary>
     public class THREADHIST_BASE : VMBASE
     {
@@ -35,7 +35,7 @@ namespace talrinix
             m_regular = false;
             m_searchtitle = true;
             m_searchid = m_searchname = m_searchserver = m_searchdate = false;
-            //폜
+            //列幅は未設定
             m_datexd = m_bbsxd = m_boardxd = -1;
 
             m_modified = true;
@@ -45,7 +45,7 @@ namespace talrinix
         }
 
         /// <summary>
-        ///  ithinstj(lZ)
+        /// 履歴の最大件数(0以下なら無制限)
         /// </summary>
         [XmlAttribute("logmax")]
         public int m_logmax
@@ -56,7 +56,7 @@ namespace talrinix
         int _logmax__;
 
         /// <summary>
-        /// AA1ʂɓꂷۂ结
+        /// 同じスレッドは新しい1件だけ残す
         /// </summary>
         [XmlAttribute("sameskip")]
         public bool m_sameskip
@@ -68,14 +68,14 @@ namespace talrinix
 
 
         /// <summary>
-        /// X
+        /// 履歴リスト
         /// </summary>
         [XmlElement("hist")]
         public ObservableCollection<THREADHIST_DATA> m_list { set; get; }
 
 
         /// <summary>
-        /// ؂胊Xg
+        /// 検索履歴の最大件数
         /// </summary>
         [XmlAttribute("searchhistmax")]
         public int m_searchhistmax
@@ -205,7 +205,7 @@ namespace talrinix
             // removed first, so the thread appears only once, at the top.
             if (m_sameskip)
             {
-                //AAOiXLbvj
+                //同じスレッドの履歴を削除
 
                 while (true)
                 {
@@ -224,7 +224,7 @@ namespace talrinix
             // entries; the insert makes 4, so the last one is removed.
             if (m_logmax > 0)
             {
-                //LŹqŁintj
+                //古いものから削除
                 while (m_list.Count > m_logmax)
                 {
                     m_list.RemoveAt(m_list.Count - 1);
@@ -237,7 +237,7 @@ namespace talrinix
         }
 
         /// <summary>
-        /// ؂̗
+        /// 検索文字列を履歴に追加
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
@@ -249,7 +249,7 @@ namespace talrinix
                 return true;
             }
 
-            //d
+            //同じ文字列を削除
             while (true)
             {
                 if (m_hist.IndexOf(text) < 0)
@@ -264,7 +264,7 @@ namespace talrinix
             // Trims the oldest search texts from the end; 0 or less keeps them all.
             if (m_searchhistmax > 0)
             {
-                //LŹqŁintj
+                //古いものから削除
                 while (m_hist.Count > m_searchhistmax)
                 {
                     m_hist.RemoveAt(m_hist.Count - 1);
@@ -276,9 +276,9 @@ namespace talrinix
 
 
         /// <summary>
-        /// ؂
+        /// 履歴を検索
         /// </summary>
-        /// <param name="text">ؕptҊϑOȂ΂pi[J[̓΍j</param>
+        /// <param name="text">検索文字列</param>
         /// <param name="dirup"></param>
         /// <param name="pos"></param>
         /// <returns></returns>
@@ -293,8 +293,8 @@ namespace talrinix
             {
                 return -1;
             }
-            int cnt;    //
-            bool b;     //ɔJXɌ
+            int cnt;    //残りの検索件数
+            bool b;     //最初の1件は位置を進めない
             bool isfound = true;
 
             if (!(m_searchtitle||m_searchid||m_searchname || m_searchserver|| m_searchdate))
@@ -311,7 +311,7 @@ namespace talrinix
             // The text is added to the search history before the scan, even when nothing matches.
             addsearchhist(text);
 
-            //X^[ʒuƌ
+            //検索開始位置を決める
             b = false;
             // cnt limits the scan to size steps, so one full pass covers every entry once.
             // Example: size 5, pos 2, downward: entries 3 and 4 are checked, the user is asked
@@ -320,7 +320,7 @@ namespace talrinix
             isfound = false;
             if (pos < 0)
             {
-                //ʒuw薳
+                //位置指定なし
                 if (dirup)
                 {
                     pos = size - 1; ;
@@ -329,14 +329,14 @@ namespace talrinix
                 {
                     pos = 0;
                 }
-                b = true;   //ŏ
+                b = true;   //最初
             }
 
             do
             {
                 if (b == true)
                 {
-                    b = false;     //ŏ̂
+                    b = false;     //最初のみ
 
                 }
                 else if (dirup)
@@ -381,7 +381,7 @@ namespace talrinix
                 string val;
                 if (m_searchtitle)
                 {
-                    //^Cg
+                    //タイトル
 
                     val = m_list[pos].m_title;
                     isfound = GENERAL.searchstring(m_regular, val, text, true, true, false);
@@ -411,7 +411,7 @@ namespace talrinix
 
                     if (val != null)
                     {
-                        //΂Ȃƌ蕛ȂBidw芽Ɠ
+                        //板名
                         isfound = GENERAL.searchstring(m_regular, val, text, true, true, false);
                         if (isfound)
                         {
@@ -446,7 +446,7 @@ namespace talrinix
                     }
                 }
 
-                //JEg
+                //残り件数
                 cnt--;
 
             } while (cnt != 0);
@@ -461,7 +461,7 @@ namespace talrinix
 
 
         /// <summary>
-        /// Xݒ̗폜
+        /// 履歴の削除
         /// </summary>
         /// <param name="tgt"></param>
         /// <param name="confirm"></param>
@@ -500,7 +500,7 @@ namespace talrinix
 
 
         /// <summary>
-        /// ȐdAo^
+        /// 重複した履歴の削除
         /// </summary>
         /// <param name="tgt"></param>
         public void deleteduphist(THREADHIST_DATA tgt, bool confirm)
@@ -564,7 +564,7 @@ namespace talrinix
 
 
         /// <summary>
-        /// ̗d
+        /// 履歴の重複チェック
         /// </summary>
         /// <param name="tgt"></param>
         /// <returns></returns>
@@ -597,7 +597,7 @@ namespace talrinix
         }
 
         /// <summary>
-        /// V_XSǔ
+        /// 同じスレッドの履歴を検索
         /// </summary>
         /// <param name="bbsname"></param>
         /// <param name="boardid"></param>
@@ -628,8 +628,8 @@ namespace talrinix
         }
 
         /// <summary>
-        /// F_CAOɂčX[gݒ.
-        /// CS[ɂȂĂ΍X^
+        /// カラーダイアログで履歴の背景色を設定する
+        /// キャンセルならfalseを返す
         /// </summary>
         /// <param name="tgt"></param>
         /// <returns></returns>
@@ -649,7 +649,7 @@ namespace talrinix
 
 
         /// <summary>
-        ///  pO̕ݒ
+        /// 列幅の設定
         /// </summary>
         /// <param name="col"></param>
         public void setheaderxd(ObservableCollection<System.Windows.Controls.DataGridColumn> col)
@@ -695,7 +695,7 @@ namespace talrinix
         }
 
         /// <summary>
-        /// pO̕ݒXV
+        /// 列幅の更新
         /// </summary>
         /// <param name="col"></param>
         public bool updateheaderxd(ObservableCollection<System.Windows.Controls.DataGridColumn> col)
