@@ -1072,7 +1072,7 @@ namespace talrinix
 		/// <summary>
 		/// 自動消去時間の年が1000年未満なら2000年を加算
 		/// </summary>
-		public static string adjestyear(string date)
+		public static string adjustyear(string date)
 		{
 			string[] pm = date.Split('/');
 			if (pm == null || pm.Length < 3)

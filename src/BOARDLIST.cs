@@ -2224,11 +2224,11 @@ namespace talrinix
                         }
                         break;
                     case "last_load":
-                        value = ASSIST.adjestyear(value);
+                        value = ASSIST.adjustyear(value);
                         inf.m_threaddata.m_lastget = value;
                         break;
                     case "last_sent":
-                        value = ASSIST.adjestyear(value);
+                        value = ASSIST.adjustyear(value);
                         inf.m_threaddata.m_lastwritten = value;
                         break;
                     case "url":

@@ -36,7 +36,7 @@ namespace talrinix
     /// <summary>
     /// UC_BOARDLIST用のコンバータ カテゴリリストの選択された色定義
     /// </summary>
-    public class CONVERTER_UC_BOARDLIST_CATEGOLYCOLOR : IValueConverter
+    public class CONVERTER_UC_BOARDLIST_CATEGORYCOLOR : IValueConverter
     {
         public object Convert(object value, Type type, object Parameter, System.Globalization.CultureInfo culture)
         {

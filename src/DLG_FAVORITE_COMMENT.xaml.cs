@@ -4,7 +4,7 @@ namespace talrinix
 {
 	public partial class DLG_FAVORITE_COMMENT : Window
 	{
-		public DLG_FAVCRITE_COMMENT_VAL	m_val;
+		public DLG_FAVORITE_COMMENT_VAL	m_val;
 		private FAVORITE	m_parent;
 		private MainWindow	m_main;
 
@@ -12,7 +12,7 @@ namespace talrinix
 		/// ShowDialog runs inside the constructor. The text box edits m_val.m_comment directly;
 		/// the caller applies it (setcomment) only when m_val.m_ok is true.
 		/// </summary>
-		public DLG_FAVORITE_COMMENT(MainWindow main, FAVORITE parent, DLG_FAVCRITE_COMMENT_VAL val)
+		public DLG_FAVORITE_COMMENT(MainWindow main, FAVORITE parent, DLG_FAVORITE_COMMENT_VAL val)
 		{
 			this.InitializeComponent();
 

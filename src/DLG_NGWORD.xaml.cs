@@ -476,7 +476,7 @@ namespace talrinix
 	/// <summary>
 	/// 適用部分がスレタイに入っていればチェックOnにする
 	/// </summary>
-	public class CONVERTER_CHK_BOAEDNAME_ISCHECKED : System.Windows.Data.IValueConverter
+	public class CONVERTER_CHK_BOARDNAME_ISCHECKED : System.Windows.Data.IValueConverter
 	{
 		/// <param name="value"></param>
 		/// <param name="type"></param>

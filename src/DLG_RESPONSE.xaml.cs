@@ -10,7 +10,7 @@ namespace talrinix
 		/// <summary>
 		/// Two modes, chosen by m_val.m_isrecaptcha. Plain: shows the server's HTML (m_response)
 		/// after a post that matched no success string. reCAPTCHA/認証: opens m_url, and OK sets
-		/// m_ok and reads the page's cookie into m_cookie, which RESWRITE.rechapta saves and sends
+		/// m_ok and reads the page's cookie into m_cookie, which RESWRITE.recaptcha saves and sends
 		/// on the retried post. ShowDialog runs inside the constructor.
 		/// </summary>
 		public DLG_RESPONSE(MainWindow main, DLG_RESPONSE_VAL val)

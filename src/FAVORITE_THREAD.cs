@@ -408,7 +408,7 @@ namespace talrinix
   }
 
   //dlg_favorite_commentのValue
-  public class DLG_FAVCRITE_COMMENT_VAL : VMBASE
+  public class DLG_FAVORITE_COMMENT_VAL : VMBASE
   {
     string _comment__;
 
@@ -429,7 +429,7 @@ namespace talrinix
 
     //コンストラクタ
     //  fav コメントを適用させる構造体
-    public DLG_FAVCRITE_COMMENT_VAL(FAVORITE_THREAD fav)
+    public DLG_FAVORITE_COMMENT_VAL(FAVORITE_THREAD fav)
     {
       m_parent = fav;
       m_comment = fav.m_comment;

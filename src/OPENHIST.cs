@@ -13,7 +13,7 @@ namespace talrinix
 												// UIモデル
 		private UC_OPENHIST		m_uc;
 		public THREADHIST_BASE	m_val;
-		private string			m_lastrerrorstr;
+		private string			m_lasterrorstr;
 		private Type			m_lasterrortype;
 
 		// ファイル名定義
@@ -105,7 +105,7 @@ namespace talrinix
 			catch(Exception e)
 			{
 				MessageBox.Show("スレッド閲覧履歴ファイルが読み込めませんでした。新規作成します\n(" + filename + ")\n\n" + e.Message + "\n" + e.GetType(), "z1v");
-				m_lastrerrorstr = e.Message;
+				m_lasterrorstr = e.Message;
 				m_lasterrortype = e.GetType();
 				if(file != null)
 				{
@@ -175,7 +175,7 @@ namespace talrinix
 			}
 			catch(Exception e)
 			{
-				m_lastrerrorstr = e.Message;
+				m_lasterrorstr = e.Message;
 				m_lasterrortype = e.GetType();
 				if(file != null)
 				{

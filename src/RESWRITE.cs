@@ -596,7 +596,7 @@ namespace talrinix {
 				}
 			} else {
 				// スレ
-				bid = writeres2();
+				bid = writeres();
 				m_val.m_result = bid;
 
 				if (bid) {
@@ -650,7 +650,7 @@ namespace talrinix {
 		}
 
 		// レス書き込み
-		bool writeres2(bool inrecursive = false) {
+		bool writeres(bool inrecursive = false) {
 			string bbsname = m_val.m_bbsname;
 			string boardid = m_val.m_boardid;
 			string servername = App.m_boardclass.getservernamebyid(boardid, bbsname, false);
@@ -799,13 +799,13 @@ namespace talrinix {
 						// succeeds, the same post is sent once more with inrecursive set. A second
 						// 303 on that retry is treated as a cookie failure instead of looping
 						// again.
-						bid = rechapta(webRes);
+						bid = recaptcha(webRes);
 						if (bid) {
 							if (webRes != null) {
 								webRes.Close();
 								webRes = null;
 							}
-							bid = writeres2(true);
+							bid = writeres(true);
 						} else {
 							// 認証キャンセル 
 							MessageBox.Show("書き込みを中止しました", "z1v");
@@ -983,7 +983,7 @@ namespace talrinix {
 					if (!inrecursive) {
 						// Same one-retry rule as for replies: a 303 on the retried request ends
 						// with a failure rather than another authentication round.
-						bid = rechapta(webRes);
+						bid = recaptcha(webRes);
 						if (bid) {
 							if (webRes != null) {
 								webRes.Close();
@@ -1022,11 +1022,11 @@ namespace talrinix {
 			ulong toResnum = 0;
 
 			// ヘッダー内容を取得
-			Dictionary<string, string> heders = new Dictionary<string, string>();
+			Dictionary<string, string> headers = new Dictionary<string, string>();
             // Headers are copied into a dictionary, which throws on a duplicate key.
             // WebHeaderCollection.AllKeys yields each name once, so this does not happen.
             foreach (string key in wr.Headers.AllKeys) {
-				heders.Add(key, wr.Headers.Get(key));
+				headers.Add(key, wr.Headers.Get(key));
             }
 
 			// コンテンツを取得 
@@ -1144,18 +1144,18 @@ namespace talrinix {
 
 		// 認証 
 		//
-		bool rechapta(HttpWebResponse wr) {
-			Dictionary<string, string> heders = new Dictionary<string, string>();
+		bool recaptcha(HttpWebResponse wr) {
+			Dictionary<string, string> headers = new Dictionary<string, string>();
 			foreach (string key in wr.Headers.AllKeys) {
-				heders.Add(key, wr.Headers.Get(key));
+				headers.Add(key, wr.Headers.Get(key));
 			}
 
 			//
 			bool ok;
-			if (!heders.ContainsKey("Location")) {
+			if (!headers.ContainsKey("Location")) {
 				ok = false;
 			} else {
-				string url = heders["Location"];
+				string url = headers["Location"];
 				if (!url.StartsWith("http", StringComparison.CurrentCultureIgnoreCase)) {
 					url = "http:" + url; 
 				}

@@ -12,7 +12,7 @@ namespace talrinix
 {
     public class SETTING
     {
-        static string INIFILENAME = "setting.xml";
+        static string SETTINGFILENAME = "setting.xml";
         static string LAYOUTFILENAME = "layout.xml";
 
         // 削除時の動作
@@ -32,7 +32,7 @@ namespace talrinix
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(SETTING_DATA));
-                using (var stream = new FileStream(basedir + INIFILENAME, FileMode.Create))
+                using (var stream = new FileStream(basedir + SETTINGFILENAME, FileMode.Create))
                     serializer.Serialize(stream, settingstru, App.m_xmlns);
             }
             catch(Exception ex)
@@ -72,7 +72,7 @@ namespace talrinix
         {
             basedir = GENERAL.pathaddbackslash(basedir);
 
-            string orgname = basedir + INIFILENAME;
+            string orgname = basedir + SETTINGFILENAME;
             // ファイルチェック
             if (!File.Exists(orgname))
             {

@@ -331,8 +331,8 @@ namespace talrinix
             m_title = ASSIST.htmldecode(m_title);
             // Applied after convdate. An empty string from an all-zero date is passed to this as
             // well.
-            m_lastget = ASSIST.adjestyear(m_lastget);
-            m_lastwritten = ASSIST.adjestyear(m_lastwritten);
+            m_lastget = ASSIST.adjustyear(m_lastget);
+            m_lastwritten = ASSIST.adjustyear(m_lastwritten);
         }
 
         public string convstring(byte[] title)

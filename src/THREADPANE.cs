@@ -654,21 +654,21 @@ namespace talrinix {
             // Only a middle click closes the tab under the pointer.
             if (e.ChangedButton != System.Windows.Input.MouseButton.Middle) return;
             System.Windows.Controls.Border border;
-            System.Windows.Controls.TabItem tabtiem;
+            System.Windows.Controls.TabItem tabitem;
             if (sender is System.Windows.Controls.Border) {
                 border = (System.Windows.Controls.Border)sender;
                 if (border.TemplatedParent is System.Windows.Controls.TabItem == false) return;
-                tabtiem = (System.Windows.Controls.TabItem)border.TemplatedParent;
+                tabitem = (System.Windows.Controls.TabItem)border.TemplatedParent;
             } else if (sender is System.Windows.Controls.TextBlock) {
                 var txt = (System.Windows.Controls.TextBlock)sender;
                 if (txt.Parent is System.Windows.Controls.TabItem == false) return;
-                tabtiem = (System.Windows.Controls.TabItem)txt.Parent;
+                tabitem = (System.Windows.Controls.TabItem)txt.Parent;
             } else {
                 return;
             }
-            if (tabtiem.Content is UC_THREADTAB == false) return;
+            if (tabitem.Content is UC_THREADTAB == false) return;
 
-            var ut = (UC_THREADTAB)tabtiem.Content;
+            var ut = (UC_THREADTAB)tabitem.Content;
             // A tab whose view has no owner cannot be closed from here.
             if (ut.getparent() == null) {
                 MessageBox.Show("THREADPANE::onmouseup()\n板情報が壊れています", "z1v");
@@ -684,15 +684,15 @@ namespace talrinix {
         /// </summary>
         private static System.Windows.Controls.ContextMenu m_tabcontext = null;
         private void contextmenu_onopen(object sender, System.Windows.Controls.ContextMenuEventArgs e) {
-            System.Windows.Controls.TabItem tabtiem = null;
+            System.Windows.Controls.TabItem tabitem = null;
             UC_THREADTAB ut = null;
 
             if (sender is System.Windows.Controls.Border) {
                 var border = (System.Windows.Controls.Border)sender;
                 if (border.TemplatedParent is System.Windows.Controls.TabItem) {
-                    tabtiem = (System.Windows.Controls.TabItem)border.TemplatedParent;
-                    if (tabtiem.Content is UC_THREADTAB) {
-                        ut = (UC_THREADTAB)tabtiem.Content;
+                    tabitem = (System.Windows.Controls.TabItem)border.TemplatedParent;
+                    if (tabitem.Content is UC_THREADTAB) {
+                        ut = (UC_THREADTAB)tabitem.Content;
                         // The shared menu records which tab opened it, so the close item knows its
                         // target.
                         border.ContextMenu.Tag = ut;
@@ -701,9 +701,9 @@ namespace talrinix {
             } else if (sender is System.Windows.Controls.TextBlock) {
                 var txt = (System.Windows.Controls.TextBlock)sender;
                 if (txt.Parent is System.Windows.Controls.TabItem == false) return;
-                tabtiem = (System.Windows.Controls.TabItem)txt.Parent;
-                if (tabtiem.Content is UC_THREADTAB == false) return;
-                ut = (UC_THREADTAB)tabtiem.Content;
+                tabitem = (System.Windows.Controls.TabItem)txt.Parent;
+                if (tabitem.Content is UC_THREADTAB == false) return;
+                ut = (UC_THREADTAB)tabitem.Content;
                 txt.ContextMenu.Tag = ut;
             }
             if (ut == null) {

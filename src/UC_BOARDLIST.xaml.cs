@@ -292,7 +292,7 @@ namespace talrinix
 									string boardid = data.getboardid();
 									// The board is disabled when it is already in favourites,
 									// which stops the same board being added twice.
-									if( App.m_favpane.isregistedboard( bbsname, boardid, null, true ) != null )
+									if( App.m_favpane.isregisteredboard( bbsname, boardid, null, true ) != null )
 									{
 										item.IsEnabled = false;
 									}

@@ -411,7 +411,7 @@ public class DATEEX : VMBASE
     {
         // The string is parsed first, then checked; an invalid or unparsable string leaves every
         // field at -1.
-        storedatafromstring(dt, this);
+        storedatefromstring(dt, this);
         if (isvalidate() == false)
             clear();
     }
@@ -486,7 +486,7 @@ public class DATEEX : VMBASE
     /// </summary>
     /// <param name="dt">X/X/X形式で年月日が格納された文字列</param>
     /// <param name="dst">ストア先</param>
-    public static bool storedatafromstring(string dt, DATEEX dst)
+    public static bool storedatefromstring(string dt, DATEEX dst)
     {
         bool ret = false;
         if (dt != null)

@@ -352,7 +352,7 @@ namespace talrinix
 			App.m_respane.openthread(rs.m_bbsname, rs.m_boardid, rs.m_datno, rs.m_title);
 		}
 
-		private void contextmenu_grepresult_exploler(object sender, System.Windows.RoutedEventArgs e)
+		private void contextmenu_grepresult_explorer(object sender, System.Windows.RoutedEventArgs e)
 		{
 			GREPRESULT rs	= this.getgrepresultfrommenu(sender);
 			if (rs == null) { return; }

@@ -577,7 +577,7 @@ namespace talrinix
 		// Attention   : なし
 		// Report      : 2017/07/02	暫定対応にて作成
 		//-----------------------------------------------------------------------------
-		public FAVORITE_THREAD isregistedboard( string bbsname, string boardid, FAVORITE_THREAD basedir, bool searchchild=true )
+		public FAVORITE_THREAD isregisteredboard( string bbsname, string boardid, FAVORITE_THREAD basedir, bool searchchild=true )
 		{
 			ObservableCollection<FAVORITE_THREAD> nudir;
 
@@ -608,7 +608,7 @@ namespace talrinix
 					{
 						continue;
 					}
-					ret = isregistedboard( bbsname, boardid, nuitem, searchchild );
+					ret = isregisteredboard( bbsname, boardid, nuitem, searchchild );
 					if( ret == null )
 					{
 						continue;
@@ -1051,8 +1051,8 @@ namespace talrinix
 
 			string oldcomment = fav.m_comment;
 
-			DLG_FAVCRITE_COMMENT_VAL newval;
-			newval = new DLG_FAVCRITE_COMMENT_VAL( fav );
+			DLG_FAVORITE_COMMENT_VAL newval;
+			newval = new DLG_FAVORITE_COMMENT_VAL( fav );
 			DLG_FAVORITE_COMMENT dlg = new DLG_FAVORITE_COMMENT( m_main, this, newval );
 			if( !newval.m_ok )
 			{

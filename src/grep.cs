@@ -15,7 +15,7 @@ namespace talrinix
   //grepの履歴ファイル
   public class GREPDAT
   {
-    const string FILE_GIREHIST = "grephist.xml";               //履歴ファイル名
+    const string FILE_GREPHIST = "grephist.xml";               //履歴ファイル名
   }
 
   //Extend用クラスのValue
@@ -474,7 +474,7 @@ namespace talrinix
       int lineno = 0;
       string title = null;
       bool getted = false;
-      string[] spliter = { ("<>") };
+      string[] splitter = { ("<>") };
       while (strmr.Peek() > -1)
       {
         //中断チェック
@@ -496,7 +496,7 @@ namespace talrinix
         {
           bufb = "";
         }
-        string[] slist = bufb.Split(spliter, StringSplitOptions.None);
+        string[] slist = bufb.Split(splitter, StringSplitOptions.None);
 
         if ((slist != null) && (slist.Length >= 4))
         {
