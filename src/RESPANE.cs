@@ -150,8 +150,8 @@ namespace talrinix
         public int openthread(string bbsname, string boardid, ulong datno, string title)
         {
             RESTAB target = null;
-            int ih;
-            string boardname, burl, hdr;
+            int rc;
+            string boardname, daturl, hdr;
             int oldrnm;
             RESTAB.THINFO thinfo;
 
@@ -162,7 +162,7 @@ namespace talrinix
             {
                 title = NGWORD.ngwtitle(title, bbsname, true);
             }
-            burl = App.m_boardclass.geturl(boardid, bbsname, datno);
+            daturl = App.m_boardclass.geturl(boardid, bbsname, datno);
 
             //開いているスレッドの中から同一スレッドを探す
             foreach (RESTAB r in m_openedthread)
@@ -183,7 +183,7 @@ namespace talrinix
                 // the difference.
                 oldrnm = target.m_resmax;
 
-                hdr = "スレッド更新開始\n" + title + " @ " + boardname + "/" + ngword_bbsname + "\n(" + burl + ")";
+                hdr = "スレッド更新開始\n" + title + " @ " + boardname + "/" + ngword_bbsname + "\n(" + daturl + ")";
                 App.m_logpane.addlog(hdr, true);
 
                 // Popups belong to the currently selected tab and are closed before its content is
@@ -225,37 +225,37 @@ namespace talrinix
                 hdr = "スレッド取得開始\n";
                 if (title != null && title.Length > 0)
                 {
-                    hdr += title + " @ " + boardname + "/" + ngword_bbsname + "\n(" + burl + ")";
+                    hdr += title + " @ " + boardname + "/" + ngword_bbsname + "\n(" + daturl + ")";
                 }
                 else
                 {
-                    hdr += " @ " + boardname + "/" + ngword_bbsname + "\n(" + burl + ")";
+                    hdr += " @ " + boardname + "/" + ngword_bbsname + "\n(" + daturl + ")";
                 }
                 App.m_logpane.addlog(hdr, true);
 
                 // 板一覧にない板のスレッドは開けない (板URLが見つからない)
-                if (burl == null) return -1;
+                if (daturl == null) return -1;
 
                 //datを読んで表示
                 m_openedthread.Add(new RESTAB(bbsname, boardid, datno, this, m_main));
                 target = m_openedthread[m_openedthread.Count - 1];
                 try
                 {
-                    ih = target.readthread();
+                    rc = target.readthread();
                 }
                 catch (Exception ex)
                 {
-                    ih = -1;
+                    rc = -1;
                     MessageBox.Show("RESPANE::openthread()\n\n" + ex.Message, "z1v");
                 }
 
                 // On failure the half-built tab is closed with closeonly, so no thread info is
                 // written for a thread that never loaded.
-                if (ih < 0)
+                if (rc < 0)
                 {
                     //開けなかったので閉じる
                     closethread(target, true);
-                    return ih;
+                    return rc;
                 }
 
                 settabname(target);
@@ -294,8 +294,8 @@ namespace talrinix
         ////////////////////////////////
         /// タブを追加する
         ////////////////////////////////
-        //引数:uctb,setpos,sellect …タブのPositionUserControl，タブの位置(-1:最後尾)，selectする
-        //戻り値:タブのアドレス
+        //引数:res,setpos,select …タブに載せるUC_RESTAB，タブの位置(-1:最後尾)，selectする
+        //戻り値:追加したTabItem
         public TabItem addtab(UC_RESTAB res, int setpos, bool select)
         {
             int index = m_ucrespane.TAB_RES.Items.Count;
@@ -472,9 +472,8 @@ namespace talrinix
             // An empty list returns null early; FirstOrDefault would give the same result.
             if (m_openedthread.Count == 0) return null;
 
-            RESTAB rt = m_openedthread.FirstOrDefault(x =>
+            return m_openedthread.FirstOrDefault(x =>
             x.m_bbsname == bbsname && x.m_boardid == boardid && x.m_datno == datno);
-            return rt;
         }
 
         /////////////////////////////////////////////////////////
@@ -505,8 +504,7 @@ namespace talrinix
         {
             if (m_openedthread.Count == 0) return null;
 
-            RESTAB rt = m_openedthread.FirstOrDefault(x => x.m_url == url);
-            return rt;
+            return m_openedthread.FirstOrDefault(x => x.m_url == url);
         }
 
         /////////////////////////////////////////
@@ -559,7 +557,7 @@ namespace talrinix
             }
 
             string threadtitle, boardname, bbsname;
-            bool ba, bd, br, bw, bf;
+            bool reload, dellog, html, addfav, write;
 
             if (target.m_url != null && target.m_url.Length > 0)
             {
@@ -568,7 +566,7 @@ namespace talrinix
                 m_ucrespane.TXT_TITLE.Text = threadtitle;
                 // For external pages only the first button is enabled; all thread-specific buttons
                 // are off.
-                ba = true; bd = bw = bf = br = false;
+                reload = true; dellog = addfav = write = html = false;
             }
             else
             {
@@ -583,17 +581,17 @@ namespace talrinix
                 m_ucrespane.TXT_TITLE.Inlines.Add(new Run(threadtitle) { FontWeight = FontWeights.Bold });
                 m_ucrespane.TXT_TITLE.Inlines.Add(" / " + boardname);
                 m_ucrespane.TXT_TITLE.Inlines.Add("@" + bbsname);
-                ba = bd = bf = bw = br = true;
+                reload = dellog = write = addfav = html = true;
 
                 //以下、細かいチェック
-                if (File.Exists(target.getdatfilefullpath())) bd = true; else bd = false;
-                if (target.isthreadalive()) bf = true; else bf = false;
+                if (File.Exists(target.getdatfilefullpath())) dellog = true; else dellog = false;
+                if (target.isthreadalive()) write = true; else write = false;
                 // The third button needs a live thread and is also disabled while a RESWRITE is in
                 // progress.
-                if (bf && RESWRITE.isbusy()) bf = false;
+                if (write && RESWRITE.isbusy()) write = false;
             }
 
-            m_ucrespane.setbuttonenable(ba, bd, bf, bw, br);
+            m_ucrespane.setbuttonenable(reload, dellog, write, addfav, html);
         }
 
         /////////////////////////
@@ -619,9 +617,7 @@ namespace talrinix
             // reports busy.
             if (RESWRITE.isbusy()) return false;
 
-            RESTAB t = getselected();
-
-            m_reswrite = new RESWRITE(t, this);
+            m_reswrite = new RESWRITE(getselected(), this);
             return m_reswrite.dialog();
         }
 
@@ -777,7 +773,7 @@ namespace talrinix
 
             // Opening the board has no meaning for an external page, so that item is disabled for
             // such tabs and enabled for threads.
-            bool e2 = rt.isextpage();
+            bool isext = rt.isextpage();
             foreach (object o in t.ContextMenu.Items)
             {
                 if (!(o is MenuItem)) continue;
@@ -785,7 +781,7 @@ namespace talrinix
                 MenuItem m = (MenuItem)o;
                 if (m.Name == NAME_OPENBOARD)
                 {
-                    if (e2) m.IsEnabled = false;
+                    if (isext) m.IsEnabled = false;
                     else m.IsEnabled = true;
                 }
             }

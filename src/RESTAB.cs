@@ -20,7 +20,7 @@ namespace talrinix
 		public string	m_bbsname;
 		/// <summary>板ID.</summary>
 		public string	m_boardid;
-		/// <summary>板ＮＯ.</summary>
+		/// <summary>スレッド番号(dat番号).</summary>
 		public ulong	m_datno;
 		/// <summary>サーバー名.</summary>
 		private string	m_server;
@@ -301,8 +301,7 @@ namespace talrinix
 			
 			string			brdnameo = m_board.m_boardname;
 			string			bbsnameo = m_board.m_bbsname;
-			string			brdname = NGWORD.ngwboardname(bbsnameo, brdnameo);
-			return brdname;
+			return NGWORD.ngwboardname(bbsnameo, brdnameo);
 		}
 		
 		/// <summary>
@@ -717,9 +716,9 @@ namespace talrinix
 			
 			string			url = getdaturl();
 			string			infofname;
-			string			gziiipath = getdatfilefullpath();
+			string			datpath = getdatfilefullpath();
 			
-			m_localdat = File.Exists(gziiipath);
+			m_localdat = File.Exists(datpath);
 			m_livedat = false;
 			
 			string		datstr;
@@ -736,7 +735,7 @@ namespace talrinix
 			wi.m_bbsname = m_bbsname;
 			wi.m_boardid = m_boardid;
 			wi.m_datno = m_datno;
-			bool read = ASSIST.readhtml(url, gziiipath, true, false, wi, true);
+			bool read = ASSIST.readhtml(url, datpath, true, false, wi, true);
 			datstr = wi.m_text;
 			m_livedat = wi.m_urlexist;
 			
@@ -777,7 +776,7 @@ namespace talrinix
 					tdat.m_logged = (ushort)m_resmax;
 					tdat.m_newres = 0;
 					
-					if(tdat.m_status != 3) tdat.m_status = 0;
+					if(tdat.m_status != THREADDATA.THATTR_DROPPED) tdat.m_status = THREADDATA.THATTR_NONE;
 				}
 				
 				var selected = App.m_threadpane.getselected();
@@ -857,7 +856,7 @@ namespace talrinix
 				
 				NGWORDDATA	ngw;
 				
-				ngw = NGWORD.ngword(name, m_bbsname, m_boardid, 16, out resdata.m_hn);
+				ngw = NGWORD.ngword(name, m_bbsname, m_boardid, NGWORD.PLACE_HANDLENAME, out resdata.m_hn);
 				if(ngw != null) createhtml_setskip(ngw, resdata);
 				
 				ngw = NGWORD.ngword(mail, m_bbsname, m_boardid, NGWORD.PLACE_MAIL, out resdata.m_mail);
@@ -872,7 +871,7 @@ namespace talrinix
 				ngw = NGWORD.ngword(be, m_bbsname, m_boardid, NGWORD.PLACE_IDTIME, out resdata.m_be);
 				if(ngw != null) createhtml_setskip(ngw, resdata);
 				
-				ngw = NGWORD.ngword(resarray[3], m_bbsname, m_boardid, 4, out resdata.m_res);
+				ngw = NGWORD.ngword(resarray[3], m_bbsname, m_boardid, NGWORD.PLACE_WRITERES, out resdata.m_res);
 				if(ngw != null) createhtml_setskip(ngw, resdata);
 				
 				resno++;
@@ -950,14 +949,12 @@ namespace talrinix
 		/// </summary>
 		private void createhtml_setskip(NGWORDDATA ngw, RESDATA resdata)
 		{
-			int				process = ngw.m_process;
-			
-			switch(process)
+			switch(ngw.m_process)
 			{
-			case 2:
+			case NGWORD.PROCESS_TRANSPARENT:
 				resdata.m_transparent = true;
 				break;
-			case 3:
+			case NGWORD.PROCESS_REMOVE:
 				resdata.m_disp = false;
 				break;
 			}
@@ -1478,17 +1475,17 @@ namespace talrinix
 		/// <param name="zenok">trueの場合は全角文字もURL文字として取得する.</param>
 		private void geturlstr(string text, ref int pos, out string url, out string urlstr, bool zenok)
 		{
-			char		mojuyukana = ' ';
+			char		urlchar = ' ';
 			url = urlstr = "";
 			
 			while(pos < text.Length)
 			{
-				if(zenok) mojuyukana = Strings.StrConv("" + text[pos], VbStrConv.Narrow, 0)[0];
-				else mojuyukana = text[pos];
+				if(zenok) urlchar = Strings.StrConv("" + text[pos], VbStrConv.Narrow, 0)[0];
+				else urlchar = text[pos];
 				
-				if(GENERAL.isurlchar(mojuyukana) == false) break;
+				if(GENERAL.isurlchar(urlchar) == false) break;
 				
-				url += mojuyukana;
+				url += urlchar;
 				urlstr += text[pos];
 				++pos;
 			}
@@ -1642,8 +1639,7 @@ namespace talrinix
 			if(text.IndexOf("mailto") == 0)
 			{
 				if(!App.Setting.m_respopup) return null;
-				text = popup_mailto(text, popupclass);
-				return text;
+				return popup_mailto(text, popupclass);
 			}
 			
 			//レスへのリンク
@@ -1879,7 +1875,7 @@ namespace talrinix
 			if(text == null || text.Length == 0) return false;
 			
 			int				s, e;
-			string			tempnengou, tempanchor;
+			string			threadprefix, tempanchor;
 			string[] 		ns;
 			string[]		anchorrng;
 			int				a_start;
@@ -1893,11 +1889,11 @@ namespace talrinix
 			{
 				if(text.IndexOf("about:") != 0) return false;
 				
-				tempnengou = m_boardid + "/" + m_datno.ToString() + "/";
-				a_start = text.IndexOf(tempnengou);
+				threadprefix = m_boardid + "/" + m_datno.ToString() + "/";
+				a_start = text.IndexOf(threadprefix);
 				if(a_start < 0) return false;
 				
-				tempanchor = text.Substring(a_start + tempnengou.Length);
+				tempanchor = text.Substring(a_start + threadprefix.Length);
 				if(tempanchor == null || tempanchor.Length == 0) return false;
 			}
 		

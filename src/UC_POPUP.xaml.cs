@@ -14,7 +14,7 @@ public partial class UC_POPUP : UserControl
 	private RESTAB m_parent;
 	private UC_POPUP m_parentpopup;
 	private Popup m_owner;
-	private Popup m_childct;
+	private Popup m_childpopup;
 	private UC_POPUP m_childuc;
 
 	/// <summary>
@@ -40,10 +40,10 @@ public partial class UC_POPUP : UserControl
 		{
 		if (m_childuc != null)
 			{
-			m_childct.IsOpen = false;
+			m_childpopup.IsOpen = false;
 			m_childuc.close();
 			m_childuc = null;
-			m_childct = null;
+			m_childpopup = null;
 			}
 		m_owner.IsOpen = false;
 		}
@@ -76,10 +76,10 @@ public partial class UC_POPUP : UserControl
 		{
 		if (m_childuc == null)
 			return;
-		m_childct.IsOpen = false;
+		m_childpopup.IsOpen = false;
 		m_childuc.close();
 		m_childuc = null;
-		m_childct = null;
+		m_childpopup = null;
 		}
 
 	private void onmouseleavepopup(object sender, System.Windows.Input.MouseEventArgs e)
@@ -107,18 +107,18 @@ public partial class UC_POPUP : UserControl
 
 		// A child still open from another anchor is closed before it is replaced.
 		closechildpopup();
-		m_childct = new Popup();
-		m_childct.PlacementTarget = TB_POPUP;
-		m_childct.Placement = PlacementMode.MousePoint;
+		m_childpopup = new Popup();
+		m_childpopup.PlacementTarget = TB_POPUP;
+		m_childpopup.Placement = PlacementMode.MousePoint;
 		// Placed slightly up and left of the pointer so it opens under the cursor and the leave
 		// event of this popup does not fire first.
-		m_childct.HorizontalOffset = -12;
-		m_childct.VerticalOffset = -12;
+		m_childpopup.HorizontalOffset = -12;
+		m_childpopup.VerticalOffset = -12;
 
-		m_childct.Child = new UC_POPUP(m_parent, this, m_childct);
-		m_childuc = (UC_POPUP)m_childct.Child;
+		m_childpopup.Child = new UC_POPUP(m_parent, this, m_childpopup);
+		m_childuc = (UC_POPUP)m_childpopup.Child;
 		m_parent.popup_maketext(range, m_childuc, true);
-		m_childct.IsOpen = true;
+		m_childpopup.IsOpen = true;
 		e.Handled = true;
 		}
 

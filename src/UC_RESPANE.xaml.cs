@@ -24,7 +24,6 @@ namespace talrinix
 			BTN_HTML.ToolTip = "このスレッドをHTMLファイルに保存";
 		}
 
-		// 引数の順は RESPANE.settitle の ba, bd, bf, bw, br
 		public void setbuttonenable(bool reload, bool dellog, bool write, bool addfav, bool html)
 		{
 			BTN_RELOAD.IsEnabled = reload;
