@@ -177,10 +177,9 @@ namespace talrinix
 					ret = 0;
 				}
 			}
-			catch (Exception s)
+			catch (Exception)
 			{
 				ret = 0;
-				string dbg = s.Message;
 			}
 			//
 			return ret;
@@ -644,8 +643,7 @@ namespace talrinix
 				//サーバ日付反映
 				if (webheader.ContainsKey("Date"))
 				{
-					string temp = webheader["Date"];
-					webdate = System.Convert.ToDateTime(temp);
+					webdate = System.Convert.ToDateTime(webheader["Date"]);
 					readheader = true;
 				}
 				//
@@ -705,7 +703,7 @@ namespace talrinix
 								goto jump;
 							}
 							//
-							responsemes = string.Format("読み込みに失敗しました。リトライしますか");
+							responsemes = "読み込みに失敗しました。リトライしますか";
 							if (orgtext != null && orgtext.Length > 0)
 							{
 								responsemes += "\nリトライを行わない場合、ローカルのデータを読み込みます";
@@ -733,7 +731,7 @@ namespace talrinix
 						//差分取得でなかった場合ダイアログ確認
 						if (prdat == null)
 						{
-							responsemes = string.Format("差分の取得に失敗しました\nスレッドを読み直しますか");
+							responsemes = "差分の取得に失敗しました\nスレッドを読み直しますか";
 							responsemes += "\n\n(status=206 PartialContent)";
 							if (GENERAL.confirm(responsemes, "z1v", MessageBoxResult.No) == MessageBoxResult.Yes)
 							{
@@ -750,7 +748,7 @@ namespace talrinix
 						//差分の最終行が一致していないならばスレッド全体を取得し直す
 						if (responsemes.StartsWith(prdat.m_lastres) == false)
 						{
-							responsemes = string.Format("あぼーんされたレスが存在する可能性があります\nスレッドを読み直しますか");
+							responsemes = "あぼーんされたレスが存在する可能性があります\nスレッドを読み直しますか";
 							responsemes += "\n\n(status=206 PartialContent)";
 							if (GENERAL.confirm(responsemes, "z1v", MessageBoxResult.No) == MessageBoxResult.Yes)
 							{
@@ -793,7 +791,7 @@ namespace talrinix
 							goto jump;
 						}
 						//
-						responsemes = string.Format("ページが見つかりません\nリトライしますか");
+						responsemes = "ページが見つかりません\nリトライしますか";
 						responsemes += "\n\n(status=404 NotFound)";
 						if (GENERAL.confirm(responsemes, "z1v", MessageBoxResult.Yes) == MessageBoxResult.Yes)
 						{
@@ -809,7 +807,7 @@ namespace talrinix
 					// 416 means the server's dat is now shorter than our range start, which
 					// happens when posts were removed; retrying reads the whole thread.
 					case System.Net.HttpStatusCode.RequestedRangeNotSatisfiable:
-						responsemes = string.Format("あぼーんされたレスが存在する可能性があります\n現在のスレッドを保存しスレッドを読み直しますか");
+						responsemes = "あぼーんされたレスが存在する可能性があります\n現在のスレッドを保存しスレッドを読み直しますか";
 						responsemes += "\n\n(status=416 RequestRangeNotSatisfiable)";
 						if (GENERAL.confirm(responsemes, "z1v", MessageBoxResult.No) == MessageBoxResult.Yes)
 						{
@@ -1110,15 +1108,15 @@ namespace talrinix
 		/// <param name="url"></param>
 		public static void openextbrowser(string url)
 		{
-			string ppath = App.Setting.m_extbrowserpath;
-			if (System.IO.File.Exists(ppath) == false)
+			string browserpath = App.Setting.m_extbrowserpath;
+			if (System.IO.File.Exists(browserpath) == false)
 			{
-				MessageBox.Show("指定したブラウザが見つかりません\n" + ppath, "z1v");
+				MessageBox.Show("指定したブラウザが見つかりません\n" + browserpath, "z1v");
 				return;
 			}
 			//
 			string arg = url == null ? null : "\"" + url.Replace("\"", "%22") + "\"";
-			System.Diagnostics.Process.Start(ppath, arg);
+			System.Diagnostics.Process.Start(browserpath, arg);
 		}
 	}
 
@@ -1200,8 +1198,8 @@ namespace talrinix
 			{
 				return "";
 			}
-			string bdname = (string)value;
-			return NGWORD.ngwbbsname(bdname);
+			string bbsname = (string)value;
+			return NGWORD.ngwbbsname(bbsname);
 		}
 
 		/// <summary>

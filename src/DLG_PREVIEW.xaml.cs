@@ -36,10 +36,10 @@ namespace talrinix {
 			// Fits the saved position inside the screen, using 300x300 by default; it is stored
 			// back in Window_Closing.
 			Int32Rect r = GENERAL.adjustinscreen(App.Setting.m_previewpos, 300, 300);
-			Left = (int)r.X;
-			Top = (int)r.Y;
-			this.Width = (int)r.Width;
-			this.Height = (int)r.Height;
+			Left = r.X;
+			Top = r.Y;
+			this.Width = r.Width;
+			this.Height = r.Height;
 
 			//ウインドウタイトル
 			Title = "プレビュー";
@@ -113,9 +113,9 @@ namespace talrinix {
 					// Alt+G toggles the flag on the shared value object rather than on this
 					// window.
 					if (m_val.m_sage == true) {
-						m_val.m_sage = false;	//非表示
+						m_val.m_sage = false;	//sage解除
 					} else {
-						m_val.m_sage = true;	//表示
+						m_val.m_sage = true;	//sage
 					}
 				}
 			//'enter'キー

@@ -68,12 +68,10 @@ namespace talrinix {
 			return true;
 		}
 
-		// 強制的に閉じさせる (on_closeが呼ばれなくなるので注意) 
+		// 強制的に閉じさせる (確認なしで閉じる。onclosedialog は Window_Closing から呼ばれる) 
 		public static void forceclose() {
 			if (m_uc == null)
 				return;
-			// Closing this way skips on_close, so onclosedialog does not run and m_uc is not
-			// cleared here.
 			m_uc.closewindow(true);
 		}
 
@@ -223,11 +221,11 @@ namespace talrinix {
 			bak = App.Setting.m_tmpdir + bak;
 
             // バックアップ
-            bool bid;
+            bool ok;
 			// The current log is copied to the temp directory first. If the rewrite fails, it is
 			// restored from there.
 			if (File.Exists(fn)) {
-				bid = true;
+				ok = true;
 				try {
 					File.Copy(fn, bak, true);
 				} catch (System.Exception ex) {
@@ -238,12 +236,12 @@ namespace talrinix {
 						"z1v",
 						MessageBoxButton.YesNo
 					) == MessageBoxResult.Yes)
-						bid = true;
+						ok = true;
 					else
-						bid = false;
+						ok = false;
 				}
 				// Declining to continue after a failed backup aborts the whole log write.
-				if (!bid)
+				if (!ok)
 					return false;
 			}
 
@@ -280,15 +278,15 @@ namespace talrinix {
 			StreamReader sr = null;
 
 			// 既存のsendlog.txtの取得 
-			bid = false;
+			ok = false;
 			string file = null;
 			if (File.Exists(fn)) {
 				try {
 					sr = new StreamReader(fn, App.m_encoding);
 					file = sr.ReadToEnd();
-					bid = true;
+					ok = true;
 				} catch (System.Exception ex) {
-					bid = false;
+					ok = false;
 					// 強制書き込みするか
 					if (MessageBox.Show(
 						"書き込みログの取得に失敗しました。続行しますか\n(続行した場合、今までのログは残りません\n\n" +
@@ -298,13 +296,13 @@ namespace talrinix {
 						MessageBoxImage.Asterisk,
 						MessageBoxResult.No
 					) == MessageBoxResult.Yes)
-						bid = true;
+						ok = true;
 				}
 				if (sr != null)
 					sr.Close();
 				// If reading the old log fails and the user chooses Yes, file stays null. The log
 				// is then rewritten with only this entry, dropping the earlier ones.
-				if (!bid)
+				if (!ok)
 					return false;
 			}
 
@@ -312,14 +310,14 @@ namespace talrinix {
 			header += file;
 			while (true) {
 				StreamWriter sw = null;
-				bid = false;
+				ok = false;
 				bool retr = false;
 				try {
 					sw = new StreamWriter(fn, false, App.m_encoding);
 					sw.Write(header);
-					bid = true;
+					ok = true;
 				} catch (System.Exception ex) {
-					bid = false;
+					ok = false;
 
 					// 再試行
 					if (MessageBox.Show(
@@ -338,7 +336,7 @@ namespace talrinix {
 					sw.Close();
 
 				// 失敗
-				if (!bid) {
+				if (!ok) {
 					// 再試行
 					if (retr)
 						continue;
@@ -360,7 +358,7 @@ namespace talrinix {
 			}
 
 			//
-			return bid;
+			return ok;
 		}
 
 
@@ -391,7 +389,7 @@ namespace talrinix {
 			}
 
 			// 上or下
-			SENDLOG m_prev = null;
+			SENDLOG entry = null;
 			bool find = false;
 			// At most lmax entries are checked. Wrapping around at either end asks the user first,
 			// and declining stops the search.
@@ -433,12 +431,12 @@ namespace talrinix {
 				}
 
 				// posが移動、その先が検索対象
-				m_prev = m_val.m_sendhist.m_sendres[pos];
+				entry = m_val.m_sendhist.m_sendres[pos];
 
 				//
-				find = GENERAL.searchstring(regular, m_prev.m_ref0, target, true, true, false);
+				find = GENERAL.searchstring(regular, entry.m_ref0, target, true, true, false);
 				if (find != true) {
-					find = GENERAL.searchstring(regular, m_prev.m_ref1, target, true, true, false);
+					find = GENERAL.searchstring(regular, entry.m_ref1, target, true, true, false);
 				}
 
 				//
@@ -446,7 +444,7 @@ namespace talrinix {
 					// This uses the static dialog, so the search works only while the posting
 					// window is open.
 					m_uc.LV_SENDLOG.SelectedIndex = pos;
-					m_uc.LV_SENDLOG.ScrollIntoView(m_prev);
+					m_uc.LV_SENDLOG.ScrollIntoView(entry);
 					break;
 				}
 			}
@@ -478,19 +476,17 @@ namespace talrinix {
 			// スレ立てならスレタイが空なら虫 
 			// 全角スペースもスペースを含める(半角とはスペースの長さが違う) 
 			if (m_val.m_isnewthread) {
-				// Here error becomes true when the title still has characters after spaces are
-				// removed. Posting goes on only in that case.
-				bool error = false;
+				bool hastitle = false;
 				if (m_val.m_title != null) {
 					trimmedtxt = m_val.m_title.Replace(" ", "");
 					trimmedtxt = trimmedtxt.Replace("　", "");
 
 					if (trimmedtxt.Length > 0)
-						error = true;
+						hastitle = true;
 				}
 
 				//
-				if (!error) {
+				if (!hastitle) {
 					MessageBox.Show("スレタイをつけてください", "z1v");
 					return false;
 				}
@@ -556,7 +552,7 @@ namespace talrinix {
 
 		//
 		void writeexec_sub() {
-			bool bid;
+			bool ok;
 			DateTime dt;
 			// 書込みが成功したら現在指定中の板で開いているスレを再更新させる 
 			List<THREADTAB> taba = new List<THREADTAB>();
@@ -573,12 +569,12 @@ namespace talrinix {
 			// 書き込み結果を表示
 			if (m_val.m_isnewthread) {
 				// 新規スレ
-				bid = createthread(true, out datno, false);
+				ok = createthread(true, out datno, false);
 				// m_result is read by writeexec after the window closes to decide whether to
 				// reopen the thread.
-				m_val.m_result = bid;//writeexec内でスレタブを開く為に必要
+				m_val.m_result = ok;//writeexec内でスレタブを開く為に必要
 
-				if (bid) {
+				if (ok) {
 					// 成功
 					log = string.Format("新規スレッドを作成しました ({0}@{1})", f1, f2);
 					App.m_logpane.addlog(log, true);
@@ -596,10 +592,10 @@ namespace talrinix {
 				}
 			} else {
 				// スレ
-				bid = writeres();
-				m_val.m_result = bid;
+				ok = writeres();
+				m_val.m_result = ok;
 
-				if (bid) {
+				if (ok) {
 					// 成功
 					log = string.Format("スレッドへの書き込みが完了しました ({0}@{1})", f1, f2);
 					App.m_logpane.addlog(log, true);
@@ -614,7 +610,7 @@ namespace talrinix {
 			dt = App.m_writehist.regist(m_val.m_bbsname, m_val.m_boardid, m_val.m_datno, m_val.m_title, m_val.m_isnewthread);
 
 			// [書き込み履歴]xml
-			if (bid) {
+			if (ok) {
 				// 成功
 				addsendlogxml(dt, m_val.m_isnewthread, false);
 			} else {
@@ -623,11 +619,11 @@ namespace talrinix {
 			}
 
 			// [sendlog]txt
-			if (bid == true)
+			if (ok == true)
 				writesendlogtxt(dt, m_val.m_isnewthread);
 
 			// レススレ
-			if (bid) {
+			if (ok) {
 				if (!m_val.m_isnewthread) {
 					// infに最終書き込み時間を書き込み 
 					m_val.m_infinfo.setsendtime(dt);
@@ -641,9 +637,8 @@ namespace talrinix {
 					td = tg.m_threadlist.FirstOrDefault(t => t.m_datno == m_val.m_datno);
 					if (td != null) {
 						td.m_lastwritten = dt.ToString("yyyy/MM/dd HH:mm:ss");
-						// The matching thread row is marked as posted to, with status 1, and gets
-						// the post time.
-						td.m_status = 1;
+						// The matching thread row is marked as posted to (THATTR_ADDRES) and gets the post time.
+						td.m_status = THREADDATA.THATTR_ADDRES;
 					}
 				}
 			}
@@ -725,52 +720,52 @@ namespace talrinix {
 			webReq.AllowAutoRedirect = false;
 
 			// cookie
-			string userId = "";
+			string cookie = "";
 			if (App.m_boardclass != null) {
 				var supportbbsinfo = App.m_boardclass.getsupportbbsbyname(m_val.m_bbsname);
 				if (supportbbsinfo != null) 
-					userId = supportbbsinfo.getcookie(true);//ユーザーのcookie情報を取得
+					cookie = supportbbsinfo.getcookie(true);//ユーザーのcookie情報を取得
 				else
-					userId = "";
+					cookie = "";
 			}
 
-			if (userId != null && userId.Trim().Length > 0) {//cookieがnullじゃなく、trim(空白を削除)した長さが1以上なら
+			if (cookie != null && cookie.Trim().Length > 0) {//cookieがnullじゃなく、trim(空白を削除)した長さが1以上なら
 				CookieContainer myCont = new CookieContainer();
 				// The name field is sent both as a form field and as a NAME cookie, ahead of the
 				// stored cookie string.
-				myCont.SetCookies(new Uri(url), "NAME=" + GENERAL.urlencode(m_val.m_hn) + "," + userId);
+				myCont.SetCookies(new Uri(url), "NAME=" + GENERAL.urlencode(m_val.m_hn) + "," + cookie);
 				webReq.CookieContainer = myCont;
 			}
 
 			// CreateRequestParameter
 			byte[] postDataBytes = Encoding.GetEncoding("shift-jis").GetBytes(postData);
 			Stream reqStream = null;
-			bool bid = false;
+			bool ok = false;
 			try {
 				reqStream = webReq.GetRequestStream();
 				reqStream.Write(postDataBytes, 0, postDataBytes.Length);
-				bid = true;
+				ok = true;
 			} catch (System.Exception ex) {
-				bid = false;
+				ok = false;
 				MessageBox.Show("リクエストの取得に失敗しました\n\n" + ex.Message + "\n" + ex.GetType(), "z1v");
 			}
 			if (reqStream != null) {
 				reqStream.Close();
 				reqStream = null;
 			}
-			if (!bid)
+			if (!ok)
 				return false;
 
 			//
 			HttpWebResponse webRes = null;
 			try {
 				webRes = (HttpWebResponse)(webReq.GetResponse());
-				bid = true;
+				ok = true;
 			} catch (System.Exception ex) {
-				bid = false;
+				ok = false;
 				MessageBox.Show("書き込みレスポンスの取得に失敗しました(#0)\n\n" + ex.Message + "\n" + ex.GetType(), "z1v");
 			}
-			if (!bid) {
+			if (!ok) {
 				if (webRes != null) {
 					webRes.Close();
 					webRes = null;
@@ -786,9 +781,9 @@ namespace talrinix {
 				case HttpStatusCode.OK:
 					// 2ch書き込みレスポンス
 					if (writecommon(webRes, false) > 0) {
-						bid = true;
+						ok = true;
 					} else {
-						bid = false;
+						ok = false;
 					}
 					break;
 
@@ -799,27 +794,27 @@ namespace talrinix {
 						// succeeds, the same post is sent once more with inrecursive set. A second
 						// 303 on that retry is treated as a cookie failure instead of looping
 						// again.
-						bid = recaptcha(webRes);
-						if (bid) {
+						ok = recaptcha(webRes);
+						if (ok) {
 							if (webRes != null) {
 								webRes.Close();
 								webRes = null;
 							}
-							bid = writeres(true);
+							ok = writeres(true);
 						} else {
 							// 認証キャンセル 
 							MessageBox.Show("書き込みを中止しました", "z1v");
 						}
 					} else {
 						// cookie設定失敗 
-						bid = false;
+						ok = false;
 						MessageBox.Show("cookieが設定出来ませんでした", "z1v");
 					}
 					break;
 
 				default:
 					//
-					bid = false;
+					ok = false;
 					MessageBox.Show("書き込みエラーが発生しました\n(status=" + webRes.StatusCode + ")", "z1v");
 					break;
 			}
@@ -831,7 +826,7 @@ namespace talrinix {
 			}
 
 			//
-			return bid;
+			return ok;
 		}
 
 		// スレ立て 
@@ -868,13 +863,13 @@ namespace talrinix {
 			postData += "&MESSAGE=" + GENERAL.urlencode(m_val.m_res);
 
 			// 送信ボタン
-			string str2;
+			string submitcaption;
 			// The submit caption changes with the flag; writeexec_sub always passes true.
 			if (isbbscgi)
-				str2 = "新規スレッド作成";
+				submitcaption = "新規スレッド作成";
 			else
-				str2 = "全責任を負うことを承諾して書き込む";
-			postData += "&submit=" + GENERAL.urlencode(str2);
+				submitcaption = "全責任を負うことを承諾して書き込む";
+			postData += "&submit=" + GENERAL.urlencode(submitcaption);
 
 			// スレッドタイトル 
 			postData += "&subject=" + GENERAL.urlencode(m_val.m_title);
@@ -916,50 +911,50 @@ namespace talrinix {
 			webReq.AllowAutoRedirect = false;
 			
 			// cookie
-			string userId = "";
+			string cookie = "";
 			if (App.m_boardclass != null) {
 				var supportbbsinfo = App.m_boardclass.getsupportbbsbyname(m_val.m_bbsname);
 				if (supportbbsinfo != null) 
-					userId = supportbbsinfo.getcookie(true);//ユーザーのcookie情報を取得
+					cookie = supportbbsinfo.getcookie(true);//ユーザーのcookie情報を取得
 				else
-					userId = "";
+					cookie = "";
 			}
 	
-			if (userId != null && userId.Trim().Length > 0) {//cookieがnullじゃなく、trim(空白を削除)した長さが1以上なら
+			if (cookie != null && cookie.Trim().Length > 0) {//cookieがnullじゃなく、trim(空白を削除)した長さが1以上なら
 				CookieContainer myCont = new CookieContainer();
-				myCont.SetCookies(new Uri(url), "NAME=" + GENERAL.urlencode(m_val.m_hn) + "," + userId);
+				myCont.SetCookies(new Uri(url), "NAME=" + GENERAL.urlencode(m_val.m_hn) + "," + cookie);
 				webReq.CookieContainer = myCont;
 			}
 
 			// CreateRequestParameter
 			byte[] postDataBytes = Encoding.GetEncoding("shift-jis").GetBytes(postData);
 			Stream reqStream = null;
-			bool bid = false;
+			bool ok = false;
 			try {
 				reqStream = webReq.GetRequestStream();
 				reqStream.Write(postDataBytes, 0, postDataBytes.Length);
 				reqStream.Close();
-				bid = true;
+				ok = true;
 			} catch (System.Exception ex) {
-				bid = false;
+				ok = false;
 				MessageBox.Show("RequestStreamの取得に失敗しました\n" + ex.Message, "z1v");
 			}
 			if (reqStream != null) {
 				reqStream.Close();
 			}
-			if (!bid)
+			if (!ok)
 				return false;
 
 			//
 			HttpWebResponse webRes = null;
 			try {
 				webRes = (HttpWebResponse)(webReq.GetResponse());
-				bid = true;
+				ok = true;
 			} catch (System.Exception ex) {
-				bid = false;
+				ok = false;
 				MessageBox.Show("書き込みレスポンスの取得に失敗しました(#0)\n\n" + ex.Message + "\n" + ex.GetType(), "z1v");
 			}
-			if (!bid) {
+			if (!ok) {
 				if (webRes != null) {
 					webRes.Close();
 					webRes = null;
@@ -973,9 +968,9 @@ namespace talrinix {
 					// 書き込みレスポンスチェック
 					datno = writecommon(webRes, true);
 					if (datno != 0){
-						bid = true;
+						ok = true;
 					}else{
-						bid = false;
+						ok = false;
 					}
 					break;
 				case HttpStatusCode.SeeOther:
@@ -983,26 +978,26 @@ namespace talrinix {
 					if (!inrecursive) {
 						// Same one-retry rule as for replies: a 303 on the retried request ends
 						// with a failure rather than another authentication round.
-						bid = recaptcha(webRes);
-						if (bid) {
+						ok = recaptcha(webRes);
+						if (ok) {
 							if (webRes != null) {
 								webRes.Close();
 								webRes = null;
 							}
-							bid = createthread(isbbscgi, out datno, true);
+							ok = createthread(isbbscgi, out datno, true);
 						} else {
 							// 認証キャンセル 
 							MessageBox.Show("書き込みを中止しました", "z1v");
 						}
 					} else {
 						// cookie設定失敗 
-						bid = false;
+						ok = false;
 						MessageBox.Show("cookieが設定出来ませんでした", "z1v");
 					}
 					break;
 				default:
 					//
-					bid = false;
+					ok = false;
 					MessageBox.Show("書き込みエラーが発生しました\n(status=" + webRes.StatusCode + ")", "z1v");
 					break;
 			}
@@ -1014,12 +1009,12 @@ namespace talrinix {
 			}
 
 			//
-			return bid;
+			return ok;
 		}
 
 		// statuscode == 200
 		ulong writecommon(HttpWebResponse wr, bool isthread) {
-			ulong toResnum = 0;
+			ulong datno = 0;
 
 			// ヘッダー内容を取得
 			Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -1046,8 +1041,7 @@ namespace talrinix {
 				// The last response is saved with a timestamp header to the temp directory for
 				// inspection. A failure to write it is ignored so it can't stop result checking.
 				string tmpfile = App.Setting.m_tmpdir + "response.txt";
-				DateTime now = DateTime.Now;
-				string file = now.ToString("yyyy/MM/dd HH:mm:ss");
+				string file = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
 				foreach (string s in html) {
 					file += "\r\n";
 					file += s;
@@ -1075,11 +1069,11 @@ namespace talrinix {
 						// become the result, e.g. ".../test/read.cgi/news/1234567890/" gives
 						// 1234567890. A line that doesn't parse leaves the result 0 and the scan
 						// moves on to the next line.
-						if (!ulong.TryParse(t, out toResnum)) {
-							toResnum = 0;
+						if (!ulong.TryParse(t, out datno)) {
+							datno = 0;
 						} else if (isthread) {
 							// スレ立て
-							m_val.m_datno = toResnum;
+							m_val.m_datno = datno;
 							break;
 						} else {
 							// レス
@@ -1090,10 +1084,8 @@ namespace talrinix {
 
 				// 結果文字列からの判定(成功時は文字が見つかる)
 				List<string> resultstring = new List<string>();
-				// In this loop, error becomes true when any success string is found in the
-				// response. So true here means the post was accepted, and false leads to the
-				// unknown-response dialog below.
-				bool error = false;
+				// true means the post was accepted; false leads to the unknown-response dialog below.
+				bool found = false;
 				resultstring.Add(STR_WRITEOK0);
 				resultstring.Add(STR_WRITEOK1);
 				// Success strings set by the user are checked after the two built-in ones. The
@@ -1104,7 +1096,7 @@ namespace talrinix {
 				foreach (string s in resultstring) {
 					t = GENERAL.searchstring(false, html, s, true, true, false);
 					if (t != null) {
-						error = true;
+						found = true;
 						break;
 					}
 				}
@@ -1127,19 +1119,19 @@ namespace talrinix {
 
 				// No success string matched, so the raw response is shown to the user and the
 				// result is forced to 0. This happens even if a read.cgi number was parsed above.
-				if (!error) {
+				if (!found) {
 					// 知らない文字列
 					string file2 = "";
 					foreach (string s in html)
 						file2 += s;
 					DLG_RESPONSE_VAL val = new DLG_RESPONSE_VAL("書き込みエラーが発生しました", file2, wr.ResponseUri.AbsoluteUri);
 					new DLG_RESPONSE(App.m_main, val);
-					toResnum = 0;
+					datno = 0;
 				}
 			}
 
 			//
-			return toResnum;
+			return datno;
 		}
 
 		// 認証 

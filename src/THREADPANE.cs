@@ -57,14 +57,14 @@ namespace talrinix {
                     // search is not repeated on every redraw.
                     _sendmes__ = "** 書き込み内容不明 **";
                 } else {
-                    var tmp__ = send.m_sendres.TrimStart('\r', '\n');
+                    var preview = send.m_res.TrimStart('\r', '\n');
                     var prevmax = App.Setting.m_writehistprevmax;
                     // Example: with prevmax 10 and a 25-character message, the first 10 characters
                     // plus "..." are kept. A prevmax of 0 or less turns truncation off.
-                    if (tmp__ != null && tmp__.Length > prevmax && prevmax > 0) tmp__ = tmp__.Remove(prevmax) + "...";
+                    if (preview != null && preview.Length > prevmax && prevmax > 0) preview = preview.Remove(prevmax) + "...";
                     // The preview shown is the NG-word-filtered text, which lands straight in the
                     // cache.
-                    NGWORD.ngword(tmp__, null, null, (int)NGWORD.NGWORD_MODE.WRITEHISTORY, out _sendmes__);
+                    NGWORD.ngword(preview, null, null, (int)NGWORD.NGWORD_MODE.WRITEHISTORY, out _sendmes__);
                 }
                 return _sendmes__;
             }

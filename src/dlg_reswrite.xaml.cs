@@ -263,7 +263,7 @@ namespace talrinix {
 		/// </summary>
 		/// <param name="sender">イベントオブジェクト</param>
 		/// <param name="e">引数</param>
-		private void TAB_BASE_KeyDown(object sender, KeyEventArgs e) {
+		private void Window_KeyDown(object sender, KeyEventArgs e) {
 			switch (e.Key) {
 				case Key.P: {
 					// Ctrl+P toggles preview and keeps m_preview in step with the window, as the
@@ -293,7 +293,7 @@ namespace talrinix {
 		/// </summary>
 		/// <param name="sender">イベントオブジェクト</param>
 		/// <param name="e">引数</param>
-		private void CHK_SAGE_AccessKeyPressed(object sender , AccessKeyPressedEventArgs e) {
+		private void Window_AccessKeyPressed(object sender , AccessKeyPressedEventArgs e) {
 			if (e.Key == "G") {
 				// Alt+G flips the bound SAGE flag directly, wherever the focus is.
 				m_val.m_sage		= m_val.m_sage ? false : true;
@@ -307,8 +307,8 @@ namespace talrinix {
 		/// <param name="e">引数</param>
 		private void BTN_UP_Click(object sender , RoutedEventArgs e) {
 			// The search starts from the current selection, which is -1 when nothing is selected.
-			int top		= LV_SENDLOG.SelectedIndex;
-			m_parent.searchsendlog(CMB_SEARCH.Text , true , m_val.m_regular , top);
+			int pos		= LV_SENDLOG.SelectedIndex;
+			m_parent.searchsendlog(CMB_SEARCH.Text , true , m_val.m_regular , pos);
 		}
 
 		/// <summary>
@@ -317,8 +317,8 @@ namespace talrinix {
 		/// <param name="sender">イベントオブジェクト</param>
 		/// <param name="e">引数</param>
 		private void BTN_DW_Click(object sender , RoutedEventArgs e) {
-			int top		= LV_SENDLOG.SelectedIndex;
-			m_parent.searchsendlog(CMB_SEARCH.Text , false , m_val.m_regular , top);
+			int pos		= LV_SENDLOG.SelectedIndex;
+			m_parent.searchsendlog(CMB_SEARCH.Text , false , m_val.m_regular , pos);
 		}
 
 		/// <summary>
@@ -330,9 +330,9 @@ namespace talrinix {
 			if (e.Key != Key.Return) {
 			    return;
 			}
-			int top		= LV_SENDLOG.SelectedIndex;
+			int pos		= LV_SENDLOG.SelectedIndex;
 			// Holding Shift while pressing Enter searches upward, as the up button does.
-			m_parent.searchsendlog(CMB_SEARCH.Text , GENERAL.isshift() , m_val.m_regular , top);
+			m_parent.searchsendlog(CMB_SEARCH.Text , GENERAL.isshift() , m_val.m_regular , pos);
 		}
 	}
 }

@@ -69,9 +69,9 @@ namespace talrinix
         private bool _sage__;
         [XmlAttribute("sage")]
         public bool m_sage { get { return _sage__; } set { _sage__ = value; OnPropertyChanged(() => m_sage); } }
-        private string _sendres__;
+        private string _res__;
         [XmlAttribute("res")]
-        public string m_sendres { get { return _sendres__; } set { _sendres__ = value; OnPropertyChanged(() => m_sendres); } }
+        public string m_res { get { return _res__; } set { _res__ = value; OnPropertyChanged(() => m_res); } }
 
         // リストビュー用
         [XmlIgnore]
@@ -80,11 +80,11 @@ namespace talrinix
             get
             {
                 // The name, title and board name pass through the NG word filters before display.
-                string bname = NGWORD.ngwbbsname(m_bbsname);
+                string bbsname = NGWORD.ngwbbsname(m_bbsname);
                 string title = NGWORD.ngwtitle(m_title, m_bbsname, true);
                 string bdname = NGWORD.ngwboardname(m_bbsname, m_boardname);
                 string hn;
-                NGWORD.ngword(m_hn, null, null, 16, out hn);
+                NGWORD.ngword(m_hn, null, null, NGWORD.PLACE_HANDLENAME, out hn);
 
                 string ret = "";
                 // Failed sends get a text prefix as well as the red colour from m_ref0col.
@@ -92,7 +92,7 @@ namespace talrinix
                 {
                     ret += "書き込み失敗 : ";
                 }
-                ret += "[" + bdname + " / " + bname + "] " + title + "  ";
+                ret += "[" + bdname + " / " + bbsname + "] " + title + "  ";
                 ret += m_datetime.ToString("yyyy/MM/dd HH:mm:ss");
                 // A tab separates the thread header from the name and mail part.
                 ret += "\t" + hn + " " + m_mail;
@@ -114,7 +114,7 @@ namespace talrinix
             get
             {
                 string res;
-                NGWORD.ngword(m_sendres, null, null, 4, out res);
+                NGWORD.ngword(m_res, null, null, NGWORD.PLACE_WRITERES, out res);
                 // A trailing newline adds a blank line after each post body in the list.
                 res += "\n";
                 return res;
@@ -158,7 +158,7 @@ namespace talrinix
             m_mail = mail;
             m_sage = sage;
 
-            m_sendres = res;
+            m_res = res;
         }
     }
 }
