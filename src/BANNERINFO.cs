@@ -67,7 +67,7 @@ namespace talrinix
 
     ///-----------------------------------------------------------------------
     /// <summary>
-    ///     BOARDENLISTを保持するbaseクラス
+    ///     BOARDENABLELISTを保持するbaseクラス
     /// </summary>
     ///-----------------------------------------------------------------------
     public class BOARDENABLEBASE : VMBASE

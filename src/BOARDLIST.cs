@@ -103,10 +103,9 @@ namespace talrinix
                 }
                 else
                 {
-                    HttpStatusCode rc = info.m_status;
                     // NotModified means the server copy matches the saved one, and the saved text
                     // is what gets parsed.
-                    if (rc == System.Net.HttpStatusCode.NotModified)
+                    if (info.m_status == System.Net.HttpStatusCode.NotModified)
                     {
                         App.m_logpane.catlog(" : 変更はありません。ローカルデータを使用します", true);
                     }
@@ -179,7 +178,7 @@ namespace talrinix
             // The list file is rewritten in full, in Shift_JIS, on every call.
             string bbslistfname = App.Setting.m_logdir + bbs.m_bbslistfname;
             ObservableCollection<BOARDDATA> bbslist = bbs.m_boardlist;
-            string bbsmenutext = App.Setting.m_tmpdir + bbsname + "_bbsmenusave.html";
+            string bbsmenufile = App.Setting.m_tmpdir + bbsname + "_bbsmenusave.html";
             if (info == null)
             {
                 info = new global::WEBINFO("z1v");
@@ -191,7 +190,7 @@ namespace talrinix
 
             bool rc = ASSIST.readhtml(
                 bbsmenuurl,
-                bbsmenutext,
+                bbsmenufile,
                 false,
                 true,
                 info,
@@ -226,7 +225,7 @@ namespace talrinix
                 }
                 else  if(info.m_orgtext != filetext)
                 {
-                    string bak = System.IO.Path.ChangeExtension(bbsmenutext, ".bak");
+                    string bak = System.IO.Path.ChangeExtension(bbsmenufile, ".bak");
                     if (info.m_orgtext != null && info.m_orgtext.Length > 0)
                     {
                         try
@@ -274,14 +273,14 @@ namespace talrinix
             bbslist.Clear();
             BOARDDATA bbscate = null;
             int bbscateboardcount = 0;
-            StringReader board = new StringReader(filetext);
+            StringReader reader = new StringReader(filetext);
             // Each line is lowercased and stripped of double quotes before matching. The header
             // settings and m_urlid have to be lowercase, quote-free text, or no line will match.
-            while (board.Peek()> -1)
+            while (reader.Peek()> -1)
             {
                 double alpha;
                 alpha = 1.0;
-                string line = board.ReadLine();
+                string line = reader.ReadLine();
                 line = line.ToLower();
                 line = line.Replace("\"","");
                 // A category header starts a new group. A previous group that received no boards
@@ -313,10 +312,10 @@ namespace talrinix
 
                         // The category name goes through the NG-word conversion before display.
                         // The rc it returns is ignored for categories.
-                        string nggname = NGWORD.ngwboardname(bbsname, line, out rc);
+                        string ngname = NGWORD.ngwboardname(bbsname, line, out rc);
                         bbslist.Add(new BOARDDATA(
                             bbs.m_name,
-                            nggname,   // NG Word変換の板名
+                            ngname,   // NG Word変換の板名
                             null,
                             null,
                             null,
@@ -356,10 +355,10 @@ namespace talrinix
                         writer.WriteLine("\t" + line);
                         writer.Flush();
 
-                        string nggname = NGWORD.ngwboardname(bbsname, line, out rc);
+                        string ngname = NGWORD.ngwboardname(bbsname, line, out rc);
                         bbslist.Add(new BOARDDATA(
                             bbs.m_name,
-                            nggname,   // NG Word変換の板名
+                            ngname,   // NG Word変換の板名
                             null,
                             null,
                             null,
@@ -424,22 +423,22 @@ namespace talrinix
                                         if (index >= 0)
                                         {
                                             server = server.Remove(index);
-                                            // The type is the board id, the path after the host
+                                            // The board id is the path after the host
                                             // with slashes removed. For example,
                                             // "news.2ch.sc/newsplus/" gives "newsplus".
-                                            string type = zen.Replace("http://", "");
-                                            type = type.Replace("https://", "");
-                                            index = type.IndexOf("/");
+                                            string boardid = zen.Replace("http://", "");
+                                            boardid = boardid.Replace("https://", "");
+                                            index = boardid.IndexOf("/");
                                             if (index >= 0)
                                             {
-                                                type = type.Remove(0, index + 1);
-                                                type = type.Replace("/", "");
+                                                boardid = boardid.Remove(0, index + 1);
+                                                boardid = boardid.Replace("/", "");
 
                                                 // The "guide" entry and links with no path are not
                                                 // boards.
-                                                if (type != "guide")
+                                                if (boardid != "guide")
                                                 {
-                                                    if (type != null && type.Length > 0)   // typeが無い場合は無効行(guide版など)
+                                                    if (boardid != null && boardid.Length > 0)   // boardidが無い場合は無効行(guide版など)
                                                     {
                                                         //
                                                         // 有効行の作成
@@ -448,7 +447,7 @@ namespace talrinix
                                                         zen3 = zen3.Replace("https://", "");
                                                         zen3 = zen3.Replace(".", "_");
                                                         zen3 = zen3.Replace("/", "");
-                                                        writer.WriteLine(zen3 + "\t" + type + "\t" + zen1 + "\t" + zen + "\t" + zen + "\t0\t0\tclWindowText");
+                                                        writer.WriteLine(zen3 + "\t" + boardid + "\t" + zen1 + "\t" + zen + "\t" + zen + "\t0\t0\tclWindowText");
                                                         writer.Flush();
 
                                                         // The board is still written to the list file above,
@@ -461,12 +460,12 @@ namespace talrinix
                                                         }
                                                         // A board counts as having logs when its loglist.lst
                                                         // index exists and is not empty.
-                                                        string bbstgtdir = ASSIST.getboardlogdir(gettgtbbsbyname(bbsname), type, false);
-                                                        string bbstgttgt = bbstgtdir + FNAME_LOGLIST;
-                                                        bool logdiron = false;
-                                                        if (System.IO.File.Exists(bbstgttgt) && new FileInfo(bbstgttgt).Length != 0)
+                                                        string bbstgtdir = ASSIST.getboardlogdir(gettgtbbsbyname(bbsname), boardid, false);
+                                                        string loglistfile = bbstgtdir + FNAME_LOGLIST;
+                                                        bool logexist = false;
+                                                        if (System.IO.File.Exists(loglistfile) && new FileInfo(loglistfile).Length != 0)
                                                         {
-                                                            logdiron = true;
+                                                            logexist = true;
                                                         }
                                                         // In flat mode, boards are added after their
                                                         // category in bbslist. The bbscate null check here
@@ -479,10 +478,10 @@ namespace talrinix
                                                                 bbslist.Add(new BOARDDATA(
                                                                     bbs.m_name,
                                                                     zen1,
-                                                                    type,
+                                                                    boardid,
                                                                     server,
                                                                     zen,
-                                                                    logdiron
+                                                                    logexist
                                                                     ));
                                                                 bbscateboardcount += 1;
                                                             }
@@ -492,10 +491,10 @@ namespace talrinix
                                                             bbscate.m_child.Add(new BOARDDATA(
                                                                     bbs.m_name,
                                                                     zen1,
-                                                                    type,
+                                                                    boardid,
                                                                     server,
                                                                     zen,
-                                                                    logdiron
+                                                                    logexist
                                                                     ));
                                                             bbscateboardcount += 1;
                                                         }
@@ -513,7 +512,7 @@ namespace talrinix
                     }
                 }
             }
-            board.Close();
+            reader.Close();
             writer.Close();
             // Removes a trailing category that ended with no boards, the same way as when a new
             // header is met.
@@ -530,20 +529,20 @@ namespace talrinix
             {
                 return false;
             }
-            int ownmark = bbsmenu.IndexOf(STR_TITLE,StringComparison.InvariantCultureIgnoreCase);
-            if (ownmark < 0)
+            int titlestart = bbsmenu.IndexOf(STR_TITLE,StringComparison.InvariantCultureIgnoreCase);
+            if (titlestart < 0)
             {
 
                 return false;
             }
-            ownmark += STR_TITLE.Length;
-            int bowmark = bbsmenu.IndexOf("<",ownmark);
-            if (bowmark < 0)
+            titlestart += STR_TITLE.Length;
+            int titleend = bbsmenu.IndexOf("<",titlestart);
+            if (titleend < 0)
             {
                 return false;
             }
-            string bookmarks = bbsmenu.Substring(ownmark, bowmark - ownmark).ToLower();
-            if (bookmarks.IndexOf(id) < 0)
+            string title = bbsmenu.Substring(titlestart, titleend - titlestart).ToLower();
+            if (title.IndexOf(id) < 0)
             {
                 return false;
             }
@@ -667,14 +666,13 @@ namespace talrinix
                         boarddata0.getservername(false)
                     );
                 }
-                string regmatch;
-                if ((regmatch = GENERAL.searchstring(
+                if (GENERAL.searchstring(
                     m_val.m_searchregular,
                     searchtgt,
                     searchtext,
                     true,
                     true,
-                    true)) != null )
+                    true) != null )
                 {
                     boarddata1 = m_val.m_selectedbbs.m_boardlist[i];
                     break;
@@ -1089,7 +1087,7 @@ namespace talrinix
             List<ulong> livedat = new List<ulong>();
             int rc;
             string boardname;
-            string logdir;
+            string idfile;
             HashSet<ulong> ignore = new HashSet<ulong>();
 
             board.m_newthread = 0;
@@ -1098,13 +1096,13 @@ namespace talrinix
             //
             // ログフォルダのIDファイルを作成
             //
-            logdir = ASSIST.getboardlogdir(board.m_bbsname, board.m_boardid,true);
-            logdir +=  "_" + board.m_boardname;
-            if(System.IO.File.Exists(logdir) == false)
+            idfile = ASSIST.getboardlogdir(board.m_bbsname, board.m_boardid,true);
+            idfile +=  "_" + board.m_boardname;
+            if(System.IO.File.Exists(idfile) == false)
             {
                 try
                 {
-                    System.IO.File.WriteAllText(logdir, "");
+                    System.IO.File.WriteAllText(idfile, "");
                 }
                 catch(Exception ex)
                 {
@@ -1180,7 +1178,7 @@ namespace talrinix
             THREADDATA thinfo;
             string listfile;
             List<THREADTAB> connectlist;
-            string reffile;
+            string bakfile;
 
             string bbsname = boardinfo.getbbsname();
             string boardid = boardinfo.getboardid();
@@ -1219,13 +1217,13 @@ namespace talrinix
                 //
                 // 待避ファイル作成用のファイル名を作成
                 //
-                reffile = ASSIST.getboardbackupdir(bbsname,boardid,true);
-                reffile += System.IO.Path.GetFileName(listfile);
+                bakfile = ASSIST.getboardbackupdir(bbsname,boardid,true);
+                bakfile += System.IO.Path.GetFileName(listfile);
                 try
                 {
                     // The previous subject.txt is copied to the backup folder before being
                     // overwritten. backsubjecttxt restores it from there.
-                    System.IO.File.Copy(listfile, reffile, true);
+                    System.IO.File.Copy(listfile, bakfile, true);
                 }
                 catch(Exception ex)
                 {
@@ -1275,17 +1273,17 @@ namespace talrinix
                 {
                     bool tgt = !ignore.Contains(thisthread.m_datno);
 
-                    ngw = NGWORD.ngword(thisthread.m_title, bbsname, boardid, 2, out title);
+                    ngw = NGWORD.ngword(thisthread.m_title, bbsname, boardid, NGWORD.PLACE_THREADTITLE, out title);
                     if (ngw != null)
                     {
                         switch (ngw.m_process)
                         {
-                            // NG process types 2 and 3 hide the thread. Other types keep it, with
+                            // Transparent and remove hide the thread. Other types keep it, with
                             // the converted title.
-                            case 2:
+                            case NGWORD.PROCESS_TRANSPARENT:
                                 tgt = false;
                                 break;
-                            case 3:
+                            case NGWORD.PROCESS_REMOVE:
                                 tgt = false;
                                 break;
                             default:
@@ -1362,11 +1360,11 @@ namespace talrinix
             //
             // Load Remove Mark
             //
-            List<ulong> lastlograwdata = new List<ulong>();
+            List<ulong> removelist = new List<ulong>();
             // The deletion marks are read and their .rmv files deleted in one step. A record
             // matched in this pass has its log count cleared in the rebuilt index, so the mark is
             // used only once.
-            readremovemarker(boardid,bbsname, lastlograwdata);
+            readremovemarker(boardid,bbsname, removelist);
             //
             // Load Status File
             //
@@ -1411,7 +1409,7 @@ namespace talrinix
             stream1 = null;
             // A new index is written only when there are marks or .inf files to apply. Otherwise
             // the index is just read.
-            if (lastlograwdata.Count > 0 || dirlist.Length>0)
+            if (removelist.Count > 0 || dirlist.Length>0)
             {
                 tgtfile = logdir +  FNAME_LOGTMP;
                 try
@@ -1446,7 +1444,7 @@ namespace talrinix
                 {
                     System.Threading.Thread.Sleep(0);
                 }
-                bool ignorethreadlist = true;
+                bool canadd = true;
                 // Local-only threads are not added once the list has reached m_threadmax (0 means no
                 // limit).
                 if(App.Setting.m_threadmax > 0 && thtab.m_threadlist.Count >= App.Setting.m_threadmax)
@@ -1454,7 +1452,7 @@ namespace talrinix
                     //
                     // 全体スレッド数が最大数に達している場合は登録できない
                     //
-                    ignorethreadlist = false;
+                    canadd = false;
                 }
                 THREADDATA thread = null;
                 byte[] storebuffer = null;
@@ -1485,10 +1483,10 @@ namespace talrinix
                         thread.m_lastget = loadinf.m_threaddata.m_lastget;
                         thread.m_logged = loadinf.m_threaddata.m_logged;
                         thread.m_scrollpos = loadinf.m_threaddata.m_scrollpos;
-                        string wo = loadinf.m_threaddata.m_lastwritten;
-                        if (wo != null && wo.Length > 0)
+                        string lastwritten = loadinf.m_threaddata.m_lastwritten;
+                        if (lastwritten != null && lastwritten.Length > 0)
                         {
-                            thread.m_lastwritten = wo;
+                            thread.m_lastwritten = lastwritten;
                         }
                         remove = true;
                         modified = true;
@@ -1511,7 +1509,7 @@ namespace talrinix
                                 }
                             }
 
-                            if (!ngignore && ignorethreadlist)
+                            if (!ngignore && canadd)
                             {
                                 thtab.m_threadlist.Add(new THREADDATA(
                                     thtab.m_threadlist.Count + 1,
@@ -1523,8 +1521,8 @@ namespace talrinix
                                     inflist[0].m_threaddata.m_lastwritten,
                                     true
                                     ));
-                                // Status 3 marks a thread found only in local logs.
-                                thtab.m_threadlist[thtab.m_threadlist.Count - 1].m_status = 3;
+                                // DROPPED marks a thread found only in local logs.
+                                thtab.m_threadlist[thtab.m_threadlist.Count - 1].m_status = THREADDATA.THATTR_DROPPED;
                                 thtab.m_threadlist[thtab.m_threadlist.Count - 1].m_board = boardinfo;
                             }
                         }
@@ -1580,13 +1578,13 @@ namespace talrinix
                     // A thread marked for deletion has its log count set to 0 and is left out of
                     // the list. Its record is not written to the new index, so it leaves the
                     // index.
-                    if (lastlograwdata.IndexOf(thread.m_datno) >= 0)
+                    if (removelist.IndexOf(thread.m_datno) >= 0)
                     {
                         //
                         // 消す行だった場合
                         //
                         thread.m_logged = 0;
-                        lastlograwdata.Remove(thread.m_datno);
+                        removelist.Remove(thread.m_datno);
                     }
                     else
                     {
@@ -1597,7 +1595,7 @@ namespace talrinix
                             //
                             thread.m_title = NGWORD.ngwtitle(thread.m_title, bbsname, true, out ngignore);
 
-                            if (!ngignore && ignorethreadlist && !ignore.Contains(thread.m_datno))
+                            if (!ngignore && canadd && !ignore.Contains(thread.m_datno))
                             {
                                 thread.m_no = thtab.m_threadlist.Count + 1;
                                 // With no server data, the number of logged posts stands in for
@@ -1882,7 +1880,7 @@ namespace talrinix
             }
             bool rc;
             string boardname;
-            string tgtfile,tgtfileA,tgtfileC,tgtfileI;
+            string tgtfile,inffile,thinfofile;
             string stat;
             List<THREADTAB> threadlist;
 
@@ -1894,8 +1892,8 @@ namespace talrinix
             string title = "";
             // The title is read before the info file is deleted, so it can appear in the prompt
             // and the log.
-            tgtfileI = RESTAB.getthreadinfofilename(bbsname, boardid, datno);
-            if(System.IO.File.Exists(tgtfileI))
+            thinfofile = RESTAB.getthreadinfofilename(bbsname, boardid, datno);
+            if(System.IO.File.Exists(thinfofile))
             {
                 RESTAB.THINFO threadinfo = new RESTAB.THINFO();
                 RESTAB.analyzethinfo(bbsname, boardid, datno, threadinfo);
@@ -1929,21 +1927,21 @@ namespace talrinix
             // ここからファイルの削除
             //
             rc = true;
-            bool delpoly;
+            bool totrash;
             // Delete mode 1 passes true to GENERAL.deletefile. Any other value passes false.
             if (App.Setting.m_dellogmode == 1)
             {
-                delpoly = true;
+                totrash = true;
             }
             else
             {
-                delpoly = false;
+                totrash = false;
             }
-            string logdir;
-            logdir = ASSIST.getthreadremovedir(bbsname, boardid);
+            string removedir;
+            removedir = ASSIST.getthreadremovedir(bbsname, boardid);
             // The mark is written before any file is deleted. If writing it fails, nothing is
             // deleted.
-            tgtfile = logdir + datno + ".rmv";
+            tgtfile = removedir + datno + ".rmv";
             try
             {
                 System.IO.File.WriteAllText(tgtfile, "");
@@ -1972,17 +1970,16 @@ namespace talrinix
             tgtfile = ASSIST.getdatfilefullpath(bbsname, boardid, datno);
             if (System.IO.File.Exists(tgtfile))
             {
-                GENERAL.deletefile(tgtfile, delpoly, true);
+                GENERAL.deletefile(tgtfile, totrash, true);
             }
-            tgtfileA = RESTAB.getinffilename(bbsname, boardid, datno);
-            if (System.IO.File.Exists(tgtfileA))
+            inffile = RESTAB.getinffilename(bbsname, boardid, datno);
+            if (System.IO.File.Exists(inffile))
             {
-                GENERAL.deletefile(tgtfileA, delpoly, true);
+                GENERAL.deletefile(inffile, totrash, true);
             }
-            tgtfileC = tgtfileI;
-            if (System.IO.File.Exists(tgtfileC))
+            if (System.IO.File.Exists(thinfofile))
             {
-                GENERAL.deletefile(tgtfileC, delpoly, true);
+                GENERAL.deletefile(thinfofile, totrash, true);
             }
             RESTAB restab;
             restab = App.m_respane.searchrestab(bbsname, boardid, datno);
@@ -2028,8 +2025,8 @@ namespace talrinix
                     }
                     cnt += 1;
                 }
-                THREADTAB threadinfo0 = App.m_threadpane.getselected();
-                if (threadinfo0 != null && threadinfo0.getboardid() == boardid && threadinfo0.getbbsname()==bbsname)
+                THREADTAB seltab = App.m_threadpane.getselected();
+                if (seltab != null && seltab.getboardid() == boardid && seltab.getbbsname()==bbsname)
                 {
                     App.m_threadpane.updateuibutton(false);
                 }
@@ -2077,22 +2074,22 @@ namespace talrinix
             string[] filelist = null;
             //
             //  削除マークフォルダ直下一覧
-            string filename;
-            filename = ASSIST.getthreadremovedir(bbsname, boardid);
-            if (System.IO.Directory.Exists(filename) == false)
+            string removedir;
+            removedir = ASSIST.getthreadremovedir(bbsname, boardid);
+            if (System.IO.Directory.Exists(removedir) == false)
             {
                 return true;
             }
             try
             {
-                filelist = System.IO.Directory.GetFiles(filename, "*.rmv");
+                filelist = System.IO.Directory.GetFiles(removedir, "*.rmv");
             }
             catch (Exception ex)
             {
                 rc = false;
                 MessageBox.Show(String.Format(
                     "BOARDLIST::readremovemarker()\nマーク一覧の取得に失敗しました\n({0})\n\n{1}\n{2}",
-                    filename,ex.Message,ex.GetType()
+                    removedir,ex.Message,ex.GetType()
                     ),
                     "z1v"
                     );
@@ -2465,32 +2462,32 @@ namespace talrinix
         //------------------------------------------------------------
         private void setthreadattribute(BOARDDATA board,THREADDATA thread)
         {
-            List<SUBJECTANALYZE> parent = board.m_lastsubject;
+            List<SUBJECTANALYZE> lastsubject = board.m_lastsubject;
             ulong datno = thread.m_datno;
-            if(parent.Find(a=>a.m_datno==datno)==null)
+            if(lastsubject.Find(a=>a.m_datno==datno)==null)
             {
                 // A thread missing from the previous subject.txt counts as new only if it has
                 // never been read.
                 if(thread.m_logged == 0)
                 {
-                    thread.m_status = 2;
+                    thread.m_status = THREADDATA.THATTR_NEWTHREAD;
                     board.m_newthread++;
                 }
                 else
                 {
-                    thread.m_status = 0;
+                    thread.m_status = THREADDATA.THATTR_NONE;
                 }
             }
             else
             {
                 if (thread.m_newres != 0)
                 {
-                    thread.m_status = 1;
+                    thread.m_status = THREADDATA.THATTR_ADDRES;
                     board.m_updatedthread++;
                 }
                 else
                 {
-                    thread.m_status = 0;
+                    thread.m_status = THREADDATA.THATTR_NONE;
                 }
             }
             return ;
@@ -2581,24 +2578,24 @@ namespace talrinix
         {
             StringReader reader;
             string[] linedata;
-            int len;
+            int pos;
             ulong datno;
             ushort resmax;
             string title;
             bool fvalid;
             int cnt;
-            List<int> errmes;
+            List<int> errlines;
             if(errline != null)
             {
-                errmes = errline;
+                errlines = errline;
             }
             else
             {
-                errmes = new List<int>();
+                errlines = new List<int>();
             }
             cnt = 0;
             store.Clear();
-            errmes.Clear();
+            errlines.Clear();
             reader = new StringReader(txt);
             while(reader.Peek()>-1)
             {
@@ -2612,7 +2609,7 @@ namespace talrinix
                     //
                     //  <>で２つに分かれない行
                     //
-                    errmes.Add(cnt);
+                    errlines.Add(cnt);
                     continue;
                 }
                 linedata[0] = linedata[0].Replace(".dat", "");
@@ -2620,12 +2617,12 @@ namespace talrinix
                 {
                     // The last '(' is used, so a title that itself contains parentheses keeps
                     // them.
-                    len = linedata[1].LastIndexOf('(');
-                    if(len>=0)
+                    pos = linedata[1].LastIndexOf('(');
+                    if(pos>=0)
                     {
-                        title = linedata[1].Remove(len);
+                        title = linedata[1].Remove(pos);
                         title = GENERAL.strcuttail(title,null);
-                        linedata[1] = linedata[1].Substring(len+1);
+                        linedata[1] = linedata[1].Substring(pos+1);
                         linedata[1] = linedata[1].Replace(")","");
                         // A post count of 0 or one above ushort range makes the line invalid.
                         if(ushort.TryParse(linedata[1],out resmax)==true && resmax > 0)
@@ -2637,11 +2634,11 @@ namespace talrinix
                 }
                 if(fvalid == false)
                 {
-                    errmes.Add(cnt);
+                    errlines.Add(cnt);
                     continue;
                 }
             }
-            return errmes.Count;
+            return errlines.Count;
         }
         //------------------------------------------------------------
         public bool backsubjecttxt(string boardid,string bbsname)
@@ -2673,16 +2670,16 @@ namespace talrinix
             {
                 return false;
             }
-            bool polyflag;
+            bool totrash;
             if (App.Setting.m_dellogmode == 1)
             {
-                polyflag = true;
+                totrash = true;
             }
             else
             {
-                polyflag = false;
+                totrash = false;
             }
-            rc = GENERAL.deletefile(source, polyflag, true);
+            rc = GENERAL.deletefile(source, totrash, true);
             if (rc == true)
             {
                 MessageBox.Show("[" + tgt.getboardname(true) + "]の更新情報を巻き戻しました", "z1v");

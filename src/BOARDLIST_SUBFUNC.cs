@@ -6,8 +6,8 @@ namespace  talrinix
     public partial class BOARDLIST
     {
         /// <summary>
-        /// Holds the request options and results of one readhtml call. Callers reuse an instance,
-        /// so clear() must run before each request.
+        /// An older copy of the global WEBINFO. ASSIST.readhtml takes the global one, so BOARDLIST
+        /// names it as global::WEBINFO.
         /// </summary>
         public class WEBINFO
         {
@@ -45,7 +45,6 @@ namespace  talrinix
                 m_status = 0;
                 m_statusdescription = "";
                 // m_text is an empty string, not null, after clear(), while m_orgtext is null.
-                // getboardlist relies on this to tell that no previous text exists.
                 m_text = "";
                 m_lastmodified = null;
                 m_locallinktime = DateTime.MinValue;

@@ -22,8 +22,7 @@ namespace talrinix
             string boardname = (string)value[1];
             // Both the BBS name and the board name go to the filter, so the same board name can be
             // filtered differently per BBS.
-            boardname = NGWORD.ngwboardname(bbsname,boardname);
-            return boardname;
+            return NGWORD.ngwboardname(bbsname,boardname);
         }
 
         // 呼ばれない (面倒だから実装しない)

@@ -235,7 +235,7 @@ namespace talrinix
 		/// Display mode 0 shows the board id; any other mode, or no board class yet, shows the
 		/// server name.
 		/// </summary>
-		public string m_boarddisp { get { if( App.m_boardclass != null && App.m_boardclass.getboarddispmode() == 0 ) return m_boardid; return m_servername; } set {} }   // 板一覧に表示するもの
+		public string m_boarddisp { get { if( App.m_boardclass != null && App.m_boardclass.getboarddispmode() == BOARDLIST.BOARDDISPMODE_ID ) return m_boardid; return m_servername; } set {} }   // 板一覧に表示するもの
 		public string m_tooltip { get
 			{
 				// Tooltips are off when the setting is disabled and for bold category rows, which

@@ -53,8 +53,8 @@ namespace talrinix
 		//.............................................................................
 		public static List<INTSTRING> m_boarddispmodelist = new List<INTSTRING>()
 		{
-			new INTSTRING(0, "板名＋板ＩＤ"), 
-			new INTSTRING(1, "板名＋サーバー名"), 
+			new INTSTRING(BOARDLIST.BOARDDISPMODE_ID, "板名＋板ＩＤ"), 
+			new INTSTRING(BOARDLIST.BOARDDISPMODE_SERVER, "板名＋サーバー名"), 
 		};
 
 		//.............................................................................
@@ -71,7 +71,7 @@ namespace talrinix
 			// The search history list is bound directly, so entries added to m_boardhist elsewhere
 			// show up in the combo without a refresh.
 			CMB_THREADSEARCH.ItemsSource = m_val.m_boardhist;		// 検索ログを登録
-			CMB_BOARD.ItemsSource = val.m_supportbbs;					// サポートTBSリストを設定
+			CMB_BOARD.ItemsSource = val.m_supportbbs;					// サポートBBSリストを設定
 			CMB_DISPMODE.ItemsSource = m_boarddispmodelist;
 			this.DataContext = m_val;	// after the lists, so the bound selections are found among the items
 
@@ -80,10 +80,10 @@ namespace talrinix
 			MENU_IMG.Source = App.m_menuicon.getsource();
 
 			// 板状態のアイコンソースを作る
-			string dirapp = App.Setting.m_resdir;
-			m_loggedicon = new IMAGESOURCEEX( dirapp+"board_logged.png",	"res\\board_logged.png" );
-			m_blankicon =	new IMAGESOURCEEX( dirapp+"board_blank.png",	"res\\board_blank.png" );
-			m_foldericon =	new IMAGESOURCEEX( dirapp+"board_folder.png",	"res\\board_folder.png" );
+			string resdir = App.Setting.m_resdir;
+			m_loggedicon = new IMAGESOURCEEX( resdir+"board_logged.png",	"res\\board_logged.png" );
+			m_blankicon =	new IMAGESOURCEEX( resdir+"board_blank.png",	"res\\board_blank.png" );
+			m_foldericon =	new IMAGESOURCEEX( resdir+"board_folder.png",	"res\\board_folder.png" );
 
 			// The control is placed at the top-left of the target and added to it here, so the
 			// caller must not add it again.
@@ -149,8 +149,7 @@ namespace talrinix
 				offset = tgt.m_scrollpos;
 				// The selection is restored before scrolling, because setting SelectedIndex can
 				// scroll the row into view, and the stored offset must win.
-				int index = tgt.m_selindex;
-				DG_BOARDLIST.SelectedIndex = index;
+				DG_BOARDLIST.SelectedIndex = tgt.m_selindex;
 				m_scroll.ScrollToVerticalOffset( offset );
 			}
 		}
@@ -201,8 +200,8 @@ namespace talrinix
 			{
 				return;
 			}
-			BOARDLIST_VAL board = (BOARDLIST_VAL)grid.DataContext;
-			if( board == null )
+			BOARDLIST_VAL val = (BOARDLIST_VAL)grid.DataContext;
+			if( val == null )
 			{
 				return;
 			}
@@ -213,7 +212,7 @@ namespace talrinix
 				return;
 			}
 			// Assumes m_selectedbbs is already set whenever the grid has a selection.
-			board.m_selectedbbs.m_selindex = grid.SelectedIndex;
+			val.m_selectedbbs.m_selindex = grid.SelectedIndex;
 		}
 
 		//.............................................................................
@@ -421,7 +420,7 @@ namespace talrinix
 		}
 
 		//.............................................................................
-		// 右クリックメニュー「ログの保存先を開く」があれた時の処理
+		// 右クリックメニュー「ログの保存先を開く」があった時の処理
 		//.............................................................................
 		private void MENU_LOGDIR_Click( object sender, RoutedEventArgs e )
 		{
@@ -442,7 +441,7 @@ namespace talrinix
 		}
 
 		//.............................................................................
-		// 右クリックメニュー「一覧を開く」があれた時の処理
+		// 右クリックメニュー「一覧を開く」があった時の処理
 		//.............................................................................
 		private void contextmenu_onopenboard( object sender, RoutedEventArgs e )
 		{
@@ -499,11 +498,7 @@ namespace talrinix
 			}
 			BOARDDATA tgt = (BOARDDATA)item.DataContext;
 
-			string _bbsname, _boardid;
-			_bbsname = tgt.getbbsname();
-			_boardid = tgt.getboardid();
-
-			GREPVAL v = new GREPVAL( _bbsname, _boardid );
+			GREPVAL v = new GREPVAL( tgt.getbbsname(), tgt.getboardid() );
 			DLG_GREP dlg = new DLG_GREP( m_main, v );
 			// Modal: the list does not respond until the grep dialog is closed.
 			dlg.ShowDialog();
@@ -627,7 +622,7 @@ namespace talrinix
 
 	//-------------------------------------------------------------------------------------
 	// コンバータ
-	// リストのIIDがカテゴリならば、フォルダアイコン／IDならば空白
+	// リストのIDがカテゴリならば、フォルダアイコン／IDならば空白
 	//-------------------------------------------------------------------------------------
 	public class CONVERTER_UC_BOARDLIST_FOLDERICON : System.Windows.Data.IValueConverter
 	{
@@ -695,13 +690,13 @@ namespace talrinix
 			// unknown codes fall back to blank.
 			switch((int)value)
 			{
-				case 0:
+				case BOARDDATA.ICON_BLANK:
 					convicon = UC_BOARDLIST.m_blankicon.getsource();
 					break;
-				case 2:
+				case BOARDDATA.ICON_LOGGED:
 					convicon = UC_BOARDLIST.m_loggedicon.getsource();
 					break;
-				case 1:
+				case BOARDDATA.ICON_FOLDER:
 					convicon = UC_BOARDLIST.m_foldericon.getsource();
 					break;
 				default:
