@@ -224,22 +224,22 @@ namespace talrinix
         // Unknown type values fall back to no icon.
         switch (m_type)
         {
-          case (int)TV_NONE:
+          case TV_NONE:
             ret = ICON_NONE;
             break;
-          case (int)TV_THREAD:
+          case TV_THREAD:
             ret = ICON_THREAD;
             break;
-          case (int)TV_UPDATE:
+          case TV_UPDATE:
             ret = ICON_UPDATE;
             break;
-          case (int)TV_DROPPED:
+          case TV_DROPPED:
             ret = ICON_DROPPED;
             break;
-          case (int)TV_BOARD:
+          case TV_BOARD:
             ret = ICON_BOARD;
             break;
-          case (int)TV_FOLDER:
+          case TV_FOLDER:
             if (m_expand == true)
             {
               ret = ICON_FOLDERO;
@@ -325,7 +325,7 @@ namespace talrinix
     }
 
     //コンストラクタ
-    //  tgt メインスレのRESTABのインスタンス
+    //  tgt 板のTHREADTABのインスタンス
     //  parent 親構造体へのポインタ
     public FAVORITE_THREAD(THREADTAB tgt, FAVORITE_THREAD parent)
     {
@@ -342,7 +342,7 @@ namespace talrinix
     //コンストラクタ
     //  bbsname bbsname(P2ch,2ch.scなど)
     //  boardid 板ID
-    //  title   板名
+    //  boardname 板名
     //  parent  親構造体へのポインタ
     public FAVORITE_THREAD(string bbsname, string boardid,string boardname, FAVORITE_THREAD parent)
     {
@@ -425,22 +425,22 @@ namespace talrinix
     //true:OKが押された、false:キャンセルが押された
     public bool m_ok;
     //コメントを適用させる構造体へのポインタ
-    FAVORITE_THREAD m_parent;
+    FAVORITE_THREAD m_target;
 
     //コンストラクタ
     //  fav コメントを適用させる構造体
     public DLG_FAVORITE_COMMENT_VAL(FAVORITE_THREAD fav)
     {
-      m_parent = fav;
+      m_target = fav;
       m_comment = fav.m_comment;
     }
     //構造体にコメントを適用させる
     public void setcomment()
     {
       // With no target entry the edited comment is dropped without error.
-      if (m_parent != null)
+      if (m_target != null)
       {
-        m_parent.m_comment = m_comment;
+        m_target.m_comment = m_comment;
       }
     }
   }

@@ -152,7 +152,7 @@ namespace talrinix {
         }
 
         // history.rcsのファイル行でのコンストラクタ
-        public THREADHIST_DATA(string[] spl) {         // double/title/bbsname/boardname/XXXXXIDYYYY
+        public THREADHIST_DATA(string[] spl) {         // date/title/boardname/boardid/datfile
             m_datno = 0;
             m_isnewthread = false;
             try {
@@ -171,10 +171,10 @@ namespace talrinix {
                         // with the marker removed.
                         m_boardid = spl[3].Replace("ZONUBBS", "");
                     } else {
-                        var wf = spl[3].LastIndexOf("_");
+                        var pos = spl[3].LastIndexOf("_");
                         // Otherwise only the part after the last underscore is kept. Example:
                         // "abc_pc2ch" gives "pc2ch".
-                        if (wf >= 0) spl[3] = spl[3].Substring(wf + 1);
+                        if (pos >= 0) spl[3] = spl[3].Substring(pos + 1);
                         m_boardid = spl[3];
                     }
                     // A board ID that the board list does not know is dropped.
@@ -278,7 +278,7 @@ namespace talrinix {
 
             // スレッド一覧を読み込む
             System.Threading.Tasks.Task.Run(() => {
-                App.m_boardclass.readthreadlist(target, opened, 3);
+                App.m_boardclass.readthreadlist(target, opened, BOARDLIST.READTHREADLIST_ALL);
                 opened.headerenable(true, true);
                 updateuibutton(true);
             });
@@ -287,8 +287,7 @@ namespace talrinix {
 
         // スレッドを抽出して開く
         public void openfilteredthread(THREADTAB searchfrom, List<THREADDATA> threadlist, FILTER_VAL filter) {
-            var tmp_ = "抽出結果を開いています (" + filter.getsearchkey() + ")";
-            App.m_logpane.addlog(tmp_, true);
+            App.m_logpane.addlog("抽出結果を開いています (" + filter.getsearchkey() + ")", true);
             // A search result always gets a new tab, even when the same filter is already open.
             m_openedboard.Add(new THREADTAB(this, searchfrom, threadlist, filter));
             m_openedboard[m_openedboard.Count - 1].headerenable(true, false);
@@ -380,9 +379,9 @@ namespace talrinix {
 
             // タブが多くなったとき、強制で移動させようとしてもマウスのミドルダッシュで
             // はみ出たところに移動してしまってうまくいかないので、最終手段
-            var ScrollViewer_NAME = tab.Template.FindName("scrollViewer", tab);
-            if (ScrollViewer_NAME != null && ScrollViewer_NAME is System.Windows.Controls.ScrollViewer) {
-                var scrollViewer = (System.Windows.Controls.ScrollViewer)ScrollViewer_NAME;
+            var found = tab.Template.FindName("scrollViewer", tab);
+            if (found != null && found is System.Windows.Controls.ScrollViewer) {
+                var scrollViewer = (System.Windows.Controls.ScrollViewer)found;
                 scrollViewer.ScrollToHorizontalOffset(index);
             }
             return 0;
@@ -579,7 +578,6 @@ namespace talrinix {
         }
 
         // スレッドを抽出するためのウィンドウを表示する
-        // dst=抽出結果
         public void filter() {
             FILTER_VAL filter;
 
@@ -605,16 +603,16 @@ namespace talrinix {
         public int filterthread(FILTER_VAL filter, THREADTAB parent, List<THREADDATA> dst) {
             // dst is cleared first, so the count returned covers only this run.
             dst.Clear();
-            int sf = 0;
+            int yieldcount = 0;
             foreach (var td in parent.m_threadlist) {
                 // Every thread adds 1 and every thread that reaches the match test adds 10 more.
                 // Once the count passes 1000 the thread yields with Sleep(0). Example: about every
                 // 91 threads when all of them are tested.
-                sf++; if (sf > 1000) { sf -= 1000; System.Threading.Thread.Sleep(0); }
+                yieldcount++; if (yieldcount > 1000) { yieldcount -= 1000; System.Threading.Thread.Sleep(0); }
                 // With m_loggedonly set, threads with no saved log are skipped before any matching
                 // is done.
                 if (filter.m_loggedonly && td.m_logged == 0) continue;
-                sf += 10;
+                yieldcount += 10;
                 if (filterthread_ismatch(filter, td) == false) continue;
                 dst.Add(td);
             }
@@ -623,12 +621,12 @@ namespace talrinix {
 
         private bool filterthread_ismatch(FILTER_VAL filter, THREADDATA td) {
             var ret = false;
-            // Only modes 0 and 2 can match. Any other mode matches nothing.
+            // Only the title and dat-number modes can match. Any other mode matches nothing.
             switch (filter.getmode()) {
-            case 0:
+            case FILTER.FILTER_THREADNAME:
                 ret = GENERAL.searchstring(filter.m_regular, td.m_title, filter.m_threadname, true, true, false);
                 break;
-            case 2:
+            case FILTER.FILTER_THREADDATN:
                 if (filter.m_datbound) {
                     ulong from;
                     ret = ulong.TryParse(filter.m_datfromstr, out from);
@@ -649,7 +647,7 @@ namespace talrinix {
             return ret;
         }
 
-        // Mouse ボタン押下時
+        // Mouse ボタンを離した時
         private void onmouseup(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             // Only a middle click closes the tab under the pointer.
             if (e.ChangedButton != System.Windows.Input.MouseButton.Middle) return;

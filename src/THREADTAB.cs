@@ -149,8 +149,7 @@ namespace talrinix
             ulong datno = target.m_datno;
             string title = target.m_title;
 
-            int ret = App.m_respane.openthread(bbsname, boardid, datno, title);
-            return ret;
+            return App.m_respane.openthread(bbsname, boardid, datno, title);
         }
         /// <summary>
         /// Only marks the log for removal through the board class. The row stays in this list.

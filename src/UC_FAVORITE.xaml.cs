@@ -49,7 +49,6 @@ namespace talrinix
         public const string MENU_FAVOPENBOARD = "favopenboard";
         public const string MENU_FAVSELBOARD = "favselectboard";
 
-        // (非凍結)
         public UC_FAVORITE(FAVORITE parent ,Grid target, FAVORITE_VAL val ,ObservableCollection<FAVORITE_THREAD> list, LISTEX<string> hist)
         {
             InitializeComponent();
@@ -142,8 +141,6 @@ namespace talrinix
         // ウィジット経由
         //=====================================================================================
 
-        // 以下邪魔イベ
-
         // 新規フォルダ
         private void BTN_NEWDIR_Click(object sender, RoutedEventArgs e)
         {
@@ -170,7 +167,7 @@ namespace talrinix
             if (TV_FAVORITE.SelectedItem == null) { return; }
             // Items with type 0 are treated as invalid data elsewhere and cannot be deleted from
             // the button; the cast throws if the selection is not a FAVORITE_THREAD.
-            if (((FAVORITE_THREAD)TV_FAVORITE.SelectedItem).m_type == 0) { return; }
+            if (((FAVORITE_THREAD)TV_FAVORITE.SelectedItem).m_type == FAVORITE_THREAD.TV_NONE) { return; }
             m_parent.delfavorite((FAVORITE_THREAD)TV_FAVORITE.SelectedItem, true);
         }
 
@@ -187,7 +184,7 @@ namespace talrinix
             if (flag) { searchword(); e.Handled = true; return; }
         }
         
-        // 選択変更(TVItemの選択とは違い、後着ほどここなのがややこしいポイント)
+        // 選択変更
         private void TV_FAVORITE_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             // 未選択時はnull
@@ -268,18 +265,17 @@ namespace talrinix
             e.Handled = true;
         }
         
-        // ドラッグ更に用
-        // 切り替えがあったらドラッグ関連を初期化
+        // ドラッグ中の表示用
         private void TV_FAVORITE_ITEM_onDragOver(object sender, DragEventArgs e)
         {
-            // そもそものドラッグ目標がそもそもT_Fじゃないなら
+            // ドラッグ中のデータがFAVORITE_THREADでないなら
             if (e.Data.GetDataPresent(typeof(FAVORITE_THREAD)) != true) { return; }
 
             TreeViewItem item;
             FAVORITE_THREAD favth = null;
-            int overtype = 0;
+            int overtype = FAVORITE_THREAD.DRAGOVER_NONE;
 
-            // 目標の検出 spenderのはずだけど演算子
+            // ドロップ先の検出
             if (sender is TreeViewItem)
             {
                 item = (TreeViewItem)sender;
@@ -291,19 +287,19 @@ namespace talrinix
                     // 表示タイプの取得
                     if (favth != null)
                     {
-                        // Non-folders and open folders always show the insert-beside marker (1);
-                        // only a closed folder can take the drop-into marker (2).
+                        // Non-folders and open folders always show the insert-beside marker (DRAGOVER_NORM);
+                        // only a closed folder can take the drop-into marker (DRAGOVER_INDIR).
                         if (favth.m_dir != true || favth.m_expand)
                         {
-                            overtype = 1;
+                            overtype = FAVORITE_THREAD.DRAGOVER_NORM;
                         }
                         else if (e.GetPosition(item).X < 48)
                         {
-                            overtype = 1;
+                            overtype = FAVORITE_THREAD.DRAGOVER_NORM;
                         }
                         else
                         {
-                            overtype = 2; // 閉じたフォルダの右側は中へ
+                            overtype = FAVORITE_THREAD.DRAGOVER_INDIR; // 閉じたフォルダの右側は中へ
                         }
                     }
                 }
@@ -314,7 +310,7 @@ namespace talrinix
             e.Handled = true;
         }
         
-        // ドラッグ解除更に用
+        // ドラッグ解除時の表示用
         private void TV_FAVORITE_ITEM_onDragLeave(object sender, DragEventArgs e)
         {
             if ((sender is TreeViewItem) != true) { return; }
@@ -326,20 +322,20 @@ namespace talrinix
             if (fav == null) { return; }
 
             // 無表示！
-            fav.m_dragovertype = 0;
+            fav.m_dragovertype = FAVORITE_THREAD.DRAGOVER_NONE;
         }
 
         // ドロップ
         private void TV_FAVORITE_ITEM_onDropped(object sender, DragEventArgs e)
         {
-            // そもそものドラッグ目標がそもそもT_Fじゃないなら
+            // ドラッグ中のデータがFAVORITE_THREADでないなら
             if (e.Data.GetDataPresent(typeof(FAVORITE_THREAD)) != true) { return; }
 
             FAVORITE_THREAD source;
             TreeViewItem item;
             FAVORITE_THREAD target = null;
 
-            // 目標の検出 spenderのはずだけど演算子
+            // ドロップ先の検出
             if ((sender is TreeViewItem) != true) { return; }
             item = (TreeViewItem)sender;
             if ((item.DataContext is FAVORITE_THREAD) != true) { return; } // contextが違うのか
@@ -356,7 +352,7 @@ namespace talrinix
                 // the marker last showed 2.
                 if (target.m_dir != true) { into = false; }
                 else if (target.m_expand) { into = true; }
-                else if (target.m_dragovertype == 2) { into = true; }
+                else if (target.m_dragovertype == FAVORITE_THREAD.DRAGOVER_INDIR) { into = true; }
                 else { into = false; }
 
                 m_parent.movefavitem(source, target, into);
@@ -365,7 +361,7 @@ namespace talrinix
 
             // The marker is cleared even when no move happened, so no stale indicator remains
             // after the drop.
-            target.m_dragovertype = 0;
+            target.m_dragovertype = FAVORITE_THREAD.DRAGOVER_NONE;
             m_dragitem = null;
             e.Handled = true;
         }
@@ -382,7 +378,7 @@ namespace talrinix
         // contextmenu用
         //=====================================================================================
 
-        // 開く ここに邪魔イベ(ニュートラル)
+        // 開く
         private void TV_FAVORITE_ITEM_onMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // 左クリック以外は省く
@@ -400,10 +396,10 @@ namespace talrinix
             if (fav.m_dir) { return; }
 
             // 不正データ
-            if (fav.m_type == 0) { return; }
+            if (fav.m_type == FAVORITE_THREAD.TV_NONE) { return; }
 
             // データによって分岐
-            if (fav.m_type == 5)
+            if (fav.m_type == FAVORITE_THREAD.TV_BOARD)
             {
                 App.m_threadpane.openboard(fav.m_bbsname, fav.m_boardid);
             }
@@ -427,7 +423,7 @@ namespace talrinix
             if ((TV_FAVORITE.SelectedItem is FAVORITE_THREAD) != true) { return; }
             FAVORITE_THREAD selitem = (FAVORITE_THREAD)TV_FAVORITE.SelectedItem;
             // Marking the event handled here suppresses the menu entirely for invalid items.
-            if (selitem.m_type == 0) { e.Handled = true; return; } // 不正データはコンテキストを出さない
+            if (selitem.m_type == FAVORITE_THREAD.TV_NONE) { e.Handled = true; return; } // 不正データはコンテキストを出さない
 
             // コンテキストのタグに付けれてる内容で選択されたものをenable制御する
             foreach (object mi in item.ContextMenu.Items)
@@ -443,7 +439,7 @@ namespace talrinix
 
                         // Grep is offered only for boards (type 5) whose board data is known and
                         // that have a local log.
-                        if (selitem.m_type != 5) { i.IsEnabled = false; break; }
+                        if (selitem.m_type != FAVORITE_THREAD.TV_BOARD) { i.IsEnabled = false; break; }
 
                         // log.datが存在しないならディスエーブル
                         BOARDDATA bdgrep = App.m_boardclass.getboarddatabyid(selitem.m_boardid, selitem.m_bbsname);
@@ -457,7 +453,7 @@ namespace talrinix
                     case MENU_FAVOPENBOARD:
 
                         // Opening the parent board is only enabled for type 2 items.
-                        if (selitem.m_type != 2) { i.IsEnabled = false; break; }
+                        if (selitem.m_type != FAVORITE_THREAD.TV_THREAD) { i.IsEnabled = false; break; }
                         i.IsEnabled = true;
                         break;
 
@@ -465,14 +461,14 @@ namespace talrinix
                     case MENU_OPENFAV:
 
                         // Open is disabled only for type 1 and enabled for every other type.
-                        if (selitem.m_type != 1) { i.IsEnabled = true; break; }
+                        if (selitem.m_type != FAVORITE_THREAD.TV_FOLDER) { i.IsEnabled = true; break; }
                         i.IsEnabled = false;
                         break;
 
                     // 板選択
                     case MENU_FAVSELBOARD:
 
-                        if (selitem.m_type != 5) { i.IsEnabled = false; break; }
+                        if (selitem.m_type != FAVORITE_THREAD.TV_BOARD) { i.IsEnabled = false; break; }
                         i.IsEnabled = true;
 
                         break;
@@ -499,7 +495,7 @@ namespace talrinix
             if (fav.m_dir) { return; }
 
             // データによって分岐
-            if (fav.m_type == 5)
+            if (fav.m_type == FAVORITE_THREAD.TV_BOARD)
             {
                 App.m_threadpane.openboard(fav.m_bbsname, fav.m_boardid);
             }
@@ -592,7 +588,6 @@ namespace talrinix
     /// </summary>
     public class CONVERTER_FAVORITE_DRAGOVER : IValueConverter
     {
-        // 常頃Optionボックスに居るかもしれんクラスのため、数値変換
         public object Convert(object value, Type type, object Parameter, System.Globalization.CultureInfo culture)
         {
             // Non-int input returns null, so the marker brush is left unset rather than guessed.
@@ -600,8 +595,8 @@ namespace talrinix
 
             int sel = (int)value;
 
-            if (sel == 0) { return Brushes.Transparent; }
-            if (sel == 1) { return Brushes.Black; }
+            if (sel == FAVORITE_THREAD.DRAGOVER_NONE) { return Brushes.Transparent; }
+            if (sel == FAVORITE_THREAD.DRAGOVER_NORM) { return Brushes.Black; }
             // Any value other than 0 and 1, including 2 for drop-into, is drawn red.
             return Brushes.Red;
         }

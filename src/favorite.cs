@@ -170,10 +170,10 @@ namespace talrinix
 
 				switch( nuval.m_type )
 				{
-				case 2:
-				case 3:
-				case 4:
-				case 5:
+				case FAVORITE_THREAD.TV_THREAD:
+				case FAVORITE_THREAD.TV_UPDATE:
+				case FAVORITE_THREAD.TV_DROPPED:
+				case FAVORITE_THREAD.TV_BOARD:
 					break;
 
 				default:
@@ -503,7 +503,7 @@ namespace talrinix
 		}
 
 		//-----------------------------------------------------------------------------
-		// Summary     : 重複登録カンジ
+		// Summary     : 重複登録チェック
 		// Attention   : なし
 		// Report      : 2017/03/17	暫定対応にて作成
 		//-----------------------------------------------------------------------------
@@ -561,7 +561,7 @@ namespace talrinix
 				// nothing later is reported.
 				if( nuitem.m_dir )
 				{
-					//  子要素の重複カンジ
+					//  子要素の重複チェック
 					ret = checkduplicate( create, title, bbsname, boardid, datno, nuitem );
 					if( ret != null )
 					{
@@ -573,7 +573,7 @@ namespace talrinix
 		}
 
 		//-----------------------------------------------------------------------------
-		// Summary     : 項目のサーチ
+		// Summary     : 板の登録確認
 		// Attention   : なし
 		// Report      : 2017/07/02	暫定対応にて作成
 		//-----------------------------------------------------------------------------
@@ -617,7 +617,7 @@ namespace talrinix
 				}
 
 				// 項目一致確認
-				if( ( nuitem.m_type == 5 ) && ( nuitem.m_bbsname == bbsname ) && ( nuitem.m_boardid == boardid ) )
+				if( ( nuitem.m_type == FAVORITE_THREAD.TV_BOARD ) && ( nuitem.m_bbsname == bbsname ) && ( nuitem.m_boardid == boardid ) )
 				{
 					ret = nuitem;
 					break;
@@ -727,10 +727,10 @@ namespace talrinix
 
 			// The loop is bounded by the total item count so that a search with no match ends
 			// after one pass instead of wrapping forever.
-			int mei = allitem;
+			int remain = allitem;
 			FAVORITE_THREAD tgt = null;
-			List<string> comment = new List<string>();
-			while( mei > 0 )
+			List<string> texts = new List<string>();
+			while( remain > 0 )
 			{
 				if( searchfrom == null )
 				{
@@ -753,7 +753,7 @@ namespace talrinix
 						}
 						else
 						{
-							if( System.Windows.MessageBox.Show( String.Format( "最下段まで検索しました。最上段にジャンプしますか" ), "z1v", System.Windows.MessageBoxButton.YesNo ) == System.Windows.MessageBoxResult.No )
+							if( System.Windows.MessageBox.Show( "最下段まで検索しました。最上段にジャンプしますか", "z1v", System.Windows.MessageBoxButton.YesNo ) == System.Windows.MessageBoxResult.No )
 							{
 								break;
 							}
@@ -768,7 +768,7 @@ namespace talrinix
 						}
 						else
 						{
-							if( System.Windows.MessageBox.Show( String.Format( "最下段まで検索しました。最上段にジャンプしますか" ), "z1v", System.Windows.MessageBoxButton.YesNo ) == System.Windows.MessageBoxResult.No )
+							if( System.Windows.MessageBox.Show( "最下段まで検索しました。最上段にジャンプしますか", "z1v", System.Windows.MessageBoxButton.YesNo ) == System.Windows.MessageBoxResult.No )
 							{
 								break;
 							}
@@ -777,18 +777,18 @@ namespace talrinix
 					}
 				}
 
-				comment.Clear();
+				texts.Clear();
 				BOARDDATA boarddata = App.m_boardclass.getboarddatabyid( searchfrom.m_boardid, searchfrom.m_bbsname );
-				if( m_val.m_searchtitle ) { comment.Add( searchfrom.m_name ); }
+				if( m_val.m_searchtitle ) { texts.Add( searchfrom.m_name ); }
 				// The board name is taken from the global board table. Folders and unknown boards
 				// have no board data and are matched on the other fields only.
-				if( m_val.m_searchboardname && boarddata != null ) { comment.Add( boarddata.m_boardname ); }
-				if( GENERAL.searchstring( m_val.m_regular, comment, name, true, true, true ) != null )
+				if( m_val.m_searchboardname && boarddata != null ) { texts.Add( boarddata.m_boardname ); }
+				if( GENERAL.searchstring( m_val.m_regular, texts, name, true, true, true ) != null )
 				{
 					tgt = searchfrom;
 					break;
 				}
-				mei--;
+				remain--;
 			}
 
 			return tgt;
