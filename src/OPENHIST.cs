@@ -70,13 +70,7 @@ namespace talrinix
 		// ファイルのオープン
 		public void openlog(THREADHIST_DATA target)
 		{
-			string bbsname, boardid, title;
-			ulong datno;
-			bbsname = target.m_bbsname;
-			boardid = target.m_boardid;
-			datno = target.m_datno;
-			title = target.m_title;
-			App.m_respane.openthread(bbsname, boardid, datno, title);
+			App.m_respane.openthread(target.m_bbsname, target.m_boardid, target.m_datno, target.m_title);
 		}
 
 		// スレッド閲覧履歴のロード
@@ -97,7 +91,7 @@ namespace talrinix
 				// below handles that.
 				file = new FileStream(filename, FileMode.Open);					// ファイルがあるなら続いてオープン
 				XmlSerializer xmlsr = new XmlSerializer(typeof(THREADHIST_BASE));
-				m_val = (THREADHIST_BASE)xmlsr.Deserialize(file);				// デリアライズ
+				m_val = (THREADHIST_BASE)xmlsr.Deserialize(file);				// デシリアライズ
 				file.Close();
 				file = null;
 				ret = true;

@@ -19,8 +19,8 @@ namespace talrinix
         public const int DELMODE_DEL        = 0;    // ゴミ箱に入れず完全に消す
         public const int DELMODE_TRASH      = 1;    // ゴミ箱に入れる
 
-        // 最大表示でのアンカー質問
-        public const int ANCHORTOMAX_LIMIT  = 0;    // 質問
+        // 被アンカーが最大数を超えたときの扱い
+        public const int ANCHORTOMAX_LIMIT  = 0;    // 最大数まで登録
         public const int ANCHORTOMAX_IGNORE = 1;    // 無視
 
         public static void writesetting(string basedir, SETTING_DATA settingstru, DockingManager dm, bool clearlayout)
@@ -133,18 +133,18 @@ namespace talrinix
             return ret;
         }
 
-        public static void readlayout(object basedir, DockingManager dm, MainWindow main)
+        public static void readlayout(object source, DockingManager dm, MainWindow main)
         {
             string curlayout;
             try
             {
                 var selected = new List<LayoutContent>();
 
-                // basedir is either a folder path string or, otherwise, a Stream holding layout
+                // source is either a folder path string or, otherwise, a Stream holding layout
                 // XML.
-                if(basedir is string)
+                if(source is string)
                 {
-                    curlayout = (string)basedir + LAYOUTFILENAME;
+                    curlayout = (string)source + LAYOUTFILENAME;
                 }
                 else
                 {
@@ -168,7 +168,7 @@ namespace talrinix
                 }
                 else
                 {
-                    serializer.Deserialize((Stream)basedir);
+                    serializer.Deserialize((Stream)source);
                 }
                 dm.UpdateLayout();
 

@@ -27,8 +27,8 @@ namespace talrinix
 		public const string FNAME_BANNERINF = "bannerlist.xml";
 
 		public Dictionary<string, string> m_configdata;			// 定義データ
-		public int m_maxresline = -1;							// 板1スレッドの最大行数
-		public int m_maxresbyte = -1;							// 板1スレッドの最大byte数
+		public int m_maxresline = -1;							// 板の1レスの最大行数
+		public int m_maxresbyte = -1;							// 板の1レスの最大byte数
 		public string m_defnoname = "名無しさん";				// 空名無し時の名前
 
 		public BANNERLIST m_storedbanner;                       // 保持している板看板一覧
@@ -208,23 +208,23 @@ namespace talrinix
 			m_configdata.Clear();
 
 			// 解析
-			StringReader oriter = new StringReader(orgstr);
-			while (oriter.Peek() >= 0)
+			StringReader reader = new StringReader(orgstr);
+			while (reader.Peek() >= 0)
 			{
 				string[] parts = null;
 				// A line whose value contains '=' splits into more than two parts and is dropped,
 				// as is a line with no '='.
-				parts = oriter.ReadLine().Split(new char[] { '=' });
+				parts = reader.ReadLine().Split(new char[] { '=' });
 				if (parts.Length == 2)
 				{
 					// A repeated key keeps its last value.
 					m_configdata[parts[0]] = parts[1];
 				}
 			}
-			oriter.Close();
+			reader.Close();
 		}
 
-		// 捜査と返却
+		// 検索と返却
 		public int getvalue( string key, int defval )
 		{
 			int tmp;
@@ -246,7 +246,7 @@ namespace talrinix
 			return retval;
 		}
 
-		// 捜査と返却
+		// 検索と返却
 		public string getstring( string key, string defval )
 		{
 			string retval = defval;
@@ -315,7 +315,6 @@ namespace talrinix
 				XmlSerializer serializer = null;
 				FileStream fs = null;
 
-				// With an existing index file, result stays false if that file cannot be parsed.
 				result = false;
 				changed = false;
 				try
@@ -344,19 +343,19 @@ namespace talrinix
 			}
 
 			// 対象板がまだ格納していないバナーを読み込み、保持させる（bannerlist.xml）
-			foreach (var febd in files)
+			foreach (var bannerurl in files)
 			{
 				// 出力ファイル名を作る
-				i = febd.LastIndexOfAny( new char[] { '/', '\\' } );
+				i = bannerurl.LastIndexOfAny( new char[] { '/', '\\' } );
 				bool istmp = false;
 				string leaf;
 				if (i < 0)
 				{
-					leaf = febd;
+					leaf = bannerurl;
 				}
 				else
 				{
-					leaf = febd.Remove( 0, i + 1 );
+					leaf = bannerurl.Remove( 0, i + 1 );
 				}
 
 				// ドットだけの名前はフォルダを指すのでファイル名無しとして扱う
@@ -384,11 +383,11 @@ namespace talrinix
 					i = 0;
 
 					// 空文字は取得しない
-					if( febd != null && febd.Trim().Length > 0 )
+					if( bannerurl != null && bannerurl.Trim().Length > 0 )
 					{
 						try
 						{
-							request = WebRequest.Create( febd );
+							request = WebRequest.Create( bannerurl );
 							request.Timeout = 2000;
 							if( App.Setting.m_useproxyr ) request.Proxy = new WebProxy( App.Setting.m_proxyurlr );
 							res = request.GetResponse();

@@ -84,7 +84,7 @@ namespace talrinix
         [XmlElement("boardlist_tooltip")]
         public bool m_boardtooltip = true;
         [XmlElement("boardlist_dispmode")]
-        public int m_boarddispmode = 0;
+        public int m_boarddispmode = BOARDLIST.BOARDDISPMODE_ID;
         [XmlElement("boardlist_search_hist")]
         public STRINGLIST m_boardhist = new STRINGLIST();
 
@@ -113,7 +113,7 @@ namespace talrinix
         [XmlElement("threadfilter_maxlist")]
         public int m_filterhistmax = 100;
         [XmlElement("threadfilter_type")]
-        public int m_filtertype = 0;
+        public int m_filtertype = FILTER.FILTER_THREADNAME;
         [XmlElement("threadfilter_regular")]
         public bool m_filterregular = false;
         [XmlElement("threadfilter_hist")]
@@ -146,11 +146,11 @@ namespace talrinix
         [XmlElement("res_anchortomax")]
         public uint m_anchortomax = 10;
         [XmlElement("res_anchortomaxtype")]
-        public int m_anchortomaxtype = 0;
+        public int m_anchortomaxtype = SETTING.ANCHORTOMAX_LIMIT;
         [XmlElement("res_idcolordic")]
         public DICLIST<IDCOLORDATA> m_idcolorlist = new DICLIST<IDCOLORDATA>();
         [XmlElement("res_delmode")]
-        public int m_dellogmode = 0;
+        public int m_dellogmode = SETTING.DELMODE_DEL;
         [XmlElement("res_browsehist")]
         public STRINGLIST m_addrhist = new STRINGLIST();
 

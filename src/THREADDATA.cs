@@ -256,10 +256,10 @@ namespace talrinix
             get
             {
                 if (this.m_logged == 0)
-                { return 0; }
+                { return THLOG_NOLOG; }
                 if (m_lastwritten == null || m_lastwritten.Length == 0)
-                { return 1; }
-                return 2;
+                { return THLOG_LOGGED; }
+                return THLOG_WRITTEN;
             }
         }
 
@@ -270,9 +270,9 @@ namespace talrinix
         /// <summary>
         /// Copies every field that copyto sets. m_infbbsname and m_inforgurl are not copied.
         /// </summary>
-        public THREADDATA(THREADDATA tgt)
+        public THREADDATA(THREADDATA src)
         {
-            tgt.copyto(this);
+            src.copyto(this);
         }
 
         public THREADDATA(int no, ulong datno, ushort resmax, ushort logged, string title, string lastget, string lastwritten,  bool dropped)

@@ -209,16 +209,16 @@ namespace talrinix
 
                 while (true)
                 {
-                    THREADHIST_DATA dt = m_list.FirstOrDefault(t => t.m_bbsname == bbsname && t.m_boardid == boardid && t.m_datno == datno);
-                    if (dt == null)
+                    THREADHIST_DATA dup = m_list.FirstOrDefault(t => t.m_bbsname == bbsname && t.m_boardid == boardid && t.m_datno == datno);
+                    if (dup == null)
                     {
                         break;
                     }
-                    m_list.Remove(dt);
+                    m_list.Remove(dup);
                 }
             }
-            DateTime dt1 = DateTime.Now;
-            m_list.Insert(0, new THREADHIST_DATA(dt1, bbsname, boardid, datno, title, isnewthread, iswritehist));
+            DateTime now = DateTime.Now;
+            m_list.Insert(0, new THREADHIST_DATA(now, bbsname, boardid, datno, title, isnewthread, iswritehist));
 
             // Trims from the end, which drops the oldest entries. Example: m_logmax 3 with 3
             // entries; the insert makes 4, so the last one is removed.
@@ -233,7 +233,7 @@ namespace talrinix
 
             updateseqno();
             m_modified = true;
-            return dt1;
+            return now;
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace talrinix
                 return -1;
             }
             int cnt;    //残りの検索件数
-            bool b;     //最初の1件は位置を進めない
+            bool isfirst;     //最初の1件は位置を進めない
             bool isfound = true;
 
             if (!(m_searchtitle||m_searchid||m_searchname || m_searchserver|| m_searchdate))
@@ -312,7 +312,7 @@ namespace talrinix
             addsearchhist(text);
 
             //検索開始位置を決める
-            b = false;
+            isfirst = false;
             // cnt limits the scan to size steps, so one full pass covers every entry once.
             // Example: size 5, pos 2, downward: entries 3 and 4 are checked, the user is asked
             // about wrapping, then 0, 1 and 2.
@@ -329,14 +329,14 @@ namespace talrinix
                 {
                     pos = 0;
                 }
-                b = true;   //最初
+                isfirst = true;   //最初
             }
 
             do
             {
-                if (b == true)
+                if (isfirst == true)
                 {
-                    b = false;     //最初のみ
+                    isfirst = false;     //最初のみ
 
                 }
                 else if (dirup)
@@ -651,14 +651,14 @@ namespace talrinix
         /// <summary>
         /// 列幅の設定
         /// </summary>
-        /// <param name="col"></param>
-        public void setheaderxd(ObservableCollection<System.Windows.Controls.DataGridColumn> col)
+        /// <param name="cols"></param>
+        public void setheaderxd(ObservableCollection<System.Windows.Controls.DataGridColumn> cols)
         {
-            if (col == null)
+            if (cols == null)
             {
                 return;
             }
-            if (col.Count < 3)
+            if (cols.Count < 3)
             {
                 return;
             }
@@ -685,11 +685,11 @@ namespace talrinix
                 if (xd < 0)
                 {
                     // The default of -1 lands here, so unset widths size to their content.
-                    col[i].Width = DataGridLength.Auto;
+                    cols[i].Width = DataGridLength.Auto;
                 }
                 else
                 {
-                    col[i].Width = new DataGridLength(xd);
+                    cols[i].Width = new DataGridLength(xd);
                 }
             }
         }
@@ -697,29 +697,29 @@ namespace talrinix
         /// <summary>
         /// 列幅の更新
         /// </summary>
-        /// <param name="col"></param>
-        public bool updateheaderxd(ObservableCollection<System.Windows.Controls.DataGridColumn> col)
+        /// <param name="cols"></param>
+        public bool updateheaderxd(ObservableCollection<System.Windows.Controls.DataGridColumn> cols)
         {
-            if (col == null)
+            if (cols == null)
             {
                 return false;
             }
-            if (col.Count < 3)
+            if (cols.Count < 3)
             {
                 return false;
             }
-            bool b = false;
+            bool changed = false;
 
             double xd;
             for (int i = 0; i <= 2; i++)
             {
-                if (col[i].Width.IsAuto)
+                if (cols[i].Width.IsAuto)
                 {
                     xd = -1;
                 }
                 else
                 {
-                    xd = col[i].Width.Value;
+                    xd = cols[i].Width.Value;
                 }
                 switch (i)
                 {
@@ -731,7 +731,7 @@ namespace talrinix
                             continue;
                         }
                         m_datexd = xd;
-                        b = true;
+                        changed = true;
                         break;
                     case 1:
                         if (m_bbsxd == xd)
@@ -739,7 +739,7 @@ namespace talrinix
                             continue;
                         }
                         m_bbsxd = xd;
-                        b = true;
+                        changed = true;
                         break;
                     case 2:
                         if (m_boardxd == xd)
@@ -747,13 +747,13 @@ namespace talrinix
                             continue;
                         }
                         m_boardxd = xd;
-                        b = true;
+                        changed = true;
                         break;
                 }
             }
 
 
-            return b;
+            return changed;
         }
     }
 }

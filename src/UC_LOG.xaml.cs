@@ -15,8 +15,8 @@ public partial class UC_LOG : UserControl
 	private VAL_LOG m_val;
 
 	/// <summary>
-	/// Adds itself to the given grid at the top-left corner; the list binds directly to the
-	/// parent's message collection, so clearing goes through the parent.
+	/// Adds itself to the given grid; the list binds to val.m_logdata, so clearing goes
+	/// through the parent.
 	/// </summary>
 	public UC_LOG(Grid target, LOG parent, VAL_LOG val)
 		{

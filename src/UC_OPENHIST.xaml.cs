@@ -127,8 +127,8 @@ public partial class UC_OPENHIST : UserControl
 			return;
 
 		THREADHIST_DATA threadhist = (THREADHIST_DATA)item.DataContext;
-		// The menu is shared per row style but rebuilt for each row, so the duplicate entry is
-		// enabled or disabled each time it opens.
+		// Each row has its own menu (x:Shared="False"), so the duplicate entry is enabled or
+		// disabled each time it opens.
 		bool isdup = m_val.isdup(threadhist);
 
 		foreach (object obj in item.ContextMenu.Items)
@@ -230,9 +230,7 @@ public partial class UC_OPENHIST : UserControl
 			return;
 
 		THREADHIST_DATA threadhist = (THREADHIST_DATA)item.DataContext;
-		string bbsname = threadhist.m_bbsname;
-		string boardid = threadhist.m_boardid;
-		App.m_threadpane.openboard(bbsname, boardid);
+		App.m_threadpane.openboard(threadhist.m_bbsname, threadhist.m_boardid);
 		}
 
 	private void DG_OPENHIST_Loaded(object sender, RoutedEventArgs e)
