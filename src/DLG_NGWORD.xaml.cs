@@ -313,7 +313,7 @@ namespace talrinix
 			m_val.updateseqno();
 			m_val.m_selected = null;		//今の編集対象を削除
 			// Resets the edit fields so they are no longer bound to the deleted entry.
-			m_val.clear();					//編集対象を作る定義を表示する
+			m_val.clear();					//編集欄をクリアする
 		}
 
 		/// <summary>
@@ -366,7 +366,7 @@ namespace talrinix
 		public object Convert(object value, Type type, object Parameter, System.Globalization.CultureInfo culture)
 		{
 			// 置きかえであれば有効
-			if ((int)value==1)
+			if ((int)value==NGWORD.PROCESS_REPLACE)
 			{
 				return true;
 			}
@@ -407,7 +407,7 @@ namespace talrinix
 		public object Convert(object value, Type type, object Parameter, System.Globalization.CultureInfo culture)
 		{
 			// 置きかえであれば有効
-			if ((int)value== 1)
+			if ((int)value== NGWORD.PROCESS_REPLACE)
 			{
 				return Brushes.Black;
 			}
@@ -467,14 +467,13 @@ namespace talrinix
 		public object ConvertBack(object value, Type type, object Parameter, System.Globalization.CultureInfo culture)
 		{
 			// 使わない
-			bool sw = (bool)value;
 			return value;
 		}
 	}
 
 
 	/// <summary>
-	/// 適用部分がスレタイに入っていればチェックOnにする
+	/// 適用部分が板名に入っていればチェックOnにする
 	/// </summary>
 	public class CONVERTER_CHK_BOARDNAME_ISCHECKED : System.Windows.Data.IValueConverter
 	{
@@ -487,10 +486,7 @@ namespace talrinix
 		{
 			// 適用部分判定
 			ushort tgtpart = (ushort)value;
-			// Bit 1 checks the board-name box according to the check box labels, although the
-			// summary above names thread titles.
-			ushort partid = 1;
-			if ((tgtpart & partid) != 0)
+			if ((tgtpart & NGWORD.PLACE_BOARDNAME) != 0)
 			{
 				return true;
 			}
@@ -526,8 +522,7 @@ namespace talrinix
 		{
 			// 適用部分判定
 			ushort tgtpart = (ushort)value;
-			ushort partid = 4;
-			if ((tgtpart & partid) != 0)
+			if ((tgtpart & NGWORD.PLACE_WRITERES) != 0)
 			{
 				return true;
 			}
@@ -550,12 +545,12 @@ namespace talrinix
 	}
 
 	/// <summary>
-	/// 選択しているものがなければ変更ボタンを押せなくする
+	/// 選択しているものがなければ削除ボタンを押せなくする
 	/// </summary>
 	public class CONVERTER_BTN_REMOVE_ISENABLED : System.Windows.Data.IValueConverter
 	{
 		/// <summary>
-		/// 選択しているものがなければ変更ボタンを押せなくする
+		/// 選択しているものがなければ削除ボタンを押せなくする
 		/// </summary>
 		/// <param name="value"></param>
 		/// <param name="type"></param>

@@ -52,7 +52,7 @@ namespace talrinix
         public enum NGWORD_MODE : byte { WRITEHISTORY = PLACE_WRITERES }
 
         /// <summary>
-        /// N・Gワード検索処理、hitworkのngwprocess=0でないデータを対象に処理
+        /// NGワード検索処理。有効で m_process が PROCESS_NOP でない定義を対象に処理
         /// </summary>
         /// <param name="orgstr">対象文字列</param>
         /// <param name="nowbbs">検索対象板の掲示板名</param>
@@ -689,8 +689,7 @@ namespace talrinix
                 {
                     str += "*** エラーが発生しています ***";
                 }
-                // 1 is PROCESS_REPLACE.
-                if(m_process==1)
+                if(m_process==NGWORD.PROCESS_REPLACE)
                 {
                     str += "\n置換文字列 : "+m_repword;
                 }
@@ -702,9 +701,7 @@ namespace talrinix
                     str += "\n　　板名";
                 if ((m_target & NGWORD.PLACE_THREADTITLE) != 0)
                     str += "\n　　スレタイ";
-                // 80 is PLACE_HANDLENAME (16) plus PLACE_MAIL / PLACE_IDTIME (64).
-                ushort idtimemail = 80;
-                if ((m_target & idtimemail) != 0)
+                if ((m_target & (NGWORD.PLACE_HANDLENAME | NGWORD.PLACE_IDTIME)) != 0)
                     str += "\n　　HN/日時/ID/メール";
                 if ((m_target & NGWORD.PLACE_WRITERES) != 0)
                     str += "\n　　書き込み内容";
@@ -851,7 +848,7 @@ namespace talrinix
             m_ngword = null;
             m_repword = null;
             // A cleared rule defaults to REPLACE, with no target and disabled.
-            m_process = 1;
+            m_process = NGWORD.PROCESS_REPLACE;
             m_target = 0;
             m_ignorecase = false;
             m_ignorezh = false;

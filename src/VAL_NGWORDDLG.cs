@@ -38,7 +38,7 @@ namespace talrinix
 		public bool						m_regexp { get => _regexp__; set { _regexp__ = value; OnPropertyChanged(() => m_regexp); } }
 		private bool		_regexp__;
 		public int						m_process { get => _process__; set { _process__ = value; OnPropertyChanged(() => m_process); } }
-		private int			_process__ = 1;
+		private int			_process__ = NGWORD.PROCESS_REPLACE;
 		public string					m_repword { get => _repword__; set { _repword__ = value; OnPropertyChanged(() => m_repword); } }
 		private string		_repword__ = "";
 		public LISTEX<BOARDENABLEBASE>	m_tgtboard { get; set; }
@@ -96,7 +96,7 @@ namespace talrinix
 			m_ignorecase = true;
 			m_ignorezh = true;
 			m_regexp = false;
-			m_process = 1;
+			m_process = NGWORD.PROCESS_REPLACE;
 			m_repword = "";
 			cleartargetboard();
 		}
@@ -154,7 +154,7 @@ namespace talrinix
 		public void convtarget(ushort place)
 		{
 			// Bit 0x0001 is the board name, 0x0002 the thread title and 0x0004 the response body.
-			if((place & 0x0001) != 0)
+			if((place & NGWORD.PLACE_BOARDNAME) != 0)
 			{
 				m_tgtboardname = true;
 			}
@@ -162,7 +162,7 @@ namespace talrinix
 			{
 				m_tgtboardname = false;
 			}
-			if((place & 0x0002) != 0)
+			if((place & NGWORD.PLACE_THREADTITLE) != 0)
 			{
 				m_tgtthreadtitle = true;
 			}
@@ -170,7 +170,7 @@ namespace talrinix
 			{
 				m_tgtthreadtitle = false;
 			}
-			if((place & 0x0004) != 0)
+			if((place & NGWORD.PLACE_WRITERES) != 0)
 			{
 				m_tgtres = true;
 			}
@@ -180,7 +180,7 @@ namespace talrinix
 			}
 			// The date/ID flag covers two bits (0x0010 and 0x0040) and is set when either one is
 			// present.
-			ushort dateid = 0x0040 + 0x0010;
+			ushort dateid = NGWORD.PLACE_HANDLENAME + NGWORD.PLACE_IDTIME;
 			if((place & dateid) != 0)
 			{
 				m_tgthndateid = true;
@@ -190,7 +190,7 @@ namespace talrinix
 				m_tgthndateid = false;
 			}
 			// "Other" is on only when the mask is exactly 0xff; any partial mask clears it.
-			if(place == 0xff)
+			if(place == NGWORD.PLACE_ALL)
 			{
 				m_tgtother = true;
 			}
@@ -200,33 +200,33 @@ namespace talrinix
 			}
 		}
 
-		// 対象からバインディングターゲットを再構築
+		// バインディングから対象(ビットマスク)を再構築
 
 		public ushort gettarget()
 		{
 			ushort place = 0;
 			if(m_tgtboardname)
 			{
-				place |= 0x0001;
+				place |= NGWORD.PLACE_BOARDNAME;
 			}
 			if(m_tgtthreadtitle)
 			{
-				place |= 0x0002;
+				place |= NGWORD.PLACE_THREADTITLE;
 			}
 			if(m_tgthndateid)
 			{
 				// Sets both date/ID bits so that convtarget reads the flag back as set.
-				place |= (0x0010 + 0x0040);
+				place |= NGWORD.PLACE_HANDLENAME + NGWORD.PLACE_IDTIME;
 			}
 			if(m_tgtres)
 			{
-				place |= 0x0004;
+				place |= NGWORD.PLACE_WRITERES;
 			}
 			if(m_tgtother)
 			{
 				// Setting "other" ORs in 0xff, so board name, thread title, response and date/ID
 				// all read back as set, e.g. 0x0001 | 0xff = 0xff.
-				place |= 0xff;
+				place |= NGWORD.PLACE_ALL;
 			}
 			return place;
 		}
@@ -257,24 +257,24 @@ namespace talrinix
 			// Switches every board off first, so only boards listed in the rule end up enabled.
 			foreach(var tmp in m_tgtboard)
 			{
-				foreach(BOARDENABLELIST bbs in tmp.m_list)
+				foreach(BOARDENABLELIST board in tmp.m_list)
 				{
-					bbs.m_sw = false;
+					board.m_sw = false;
 				}
 			}
-			foreach(BOARDENABLELIST bbs in ngw.m_enableboard)
+			foreach(BOARDENABLELIST enabled in ngw.m_enableboard)
 			{
-				var bbsname = bbs.m_bbsname;
-				var boardid = bbs.m_boardid;
+				var bbsname = enabled.m_bbsname;
+				var boardid = enabled.m_boardid;
 				// Enabled boards whose bbs or board id is not in the current list are skipped
 				// without error.
 				var baselist = m_tgtboard.FirstOrDefault(x => x.m_bbsname == bbsname);
 				if(baselist != null)
 				{
-					var boardlist = baselist.m_list.FirstOrDefault(x => x.m_boardid == boardid);
-					if(boardlist != null)
+					var board = baselist.m_list.FirstOrDefault(x => x.m_boardid == boardid);
+					if(board != null)
 					{
-						boardlist.m_sw = true;
+						board.m_sw = true;
 					}
 				}
 			}
@@ -302,11 +302,11 @@ namespace talrinix
 			copyto.m_enableboard.Clear();
 			foreach(var tmp in m_tgtboard)
 			{
-				foreach(BOARDENABLELIST bbs in tmp.m_list)
+				foreach(BOARDENABLELIST board in tmp.m_list)
 				{
-					if(bbs.m_sw)
+					if(board.m_sw)
 					{
-						copyto.m_enableboard.Add(new BOARDENABLELIST(bbs));
+						copyto.m_enableboard.Add(new BOARDENABLELIST(board));
 					}
 				}
 			}

@@ -578,7 +578,7 @@ public class DATEEX : VMBASE
 //
 // List 拡張版
 //
-//   ジャストサイズでもつ方式。要素の追加・挿入・削除毎にサイズ変更を行うことから、安全だけど遅い
+//   変更を通知する ObservableCollection<T> そのもの
 //
 public class LISTEX<T> : ObservableCollection<T>
 {
@@ -588,13 +588,13 @@ public class LISTEX<T> : ObservableCollection<T>
     // コンストラクタ
     //
 
-    // 推奨値
+    // 空のリスト
     public LISTEX() : base() { }
 
-    // ジャストサイズ
+    // 要素をコピーして作る
     public LISTEX(System.Collections.Generic.List<T> tgt) : base(tgt) { }
 
-    // ジャストサイズ
+    // 要素をコピーして作る
     public LISTEX(System.Collections.Generic.IEnumerable<T> tgt) : base(tgt) { }
 }
 
@@ -663,16 +663,16 @@ public class WINDOWPOS : VMBASE{
             return;
 
         // 保存した位置を戻す
-        m_tgt.Left = (double)m_windowx0;
-        m_tgt.Top = (double)m_windowy0;
+        m_tgt.Left = m_windowx0;
+        m_tgt.Top = m_windowy0;
         // A saved size of zero or less, as in a fresh instance, becomes 256 so the restored window
         // stays visible. The stored field is corrected too.
         if (m_windowxd <= 0)
             m_windowxd = 256;
         if (m_windowyd <= 0)
             m_windowyd = 256;
-        m_tgt.Width = (double)m_windowxd;
-        m_tgt.Height = (double)m_windowyd;
+        m_tgt.Width = m_windowxd;
+        m_tgt.Height = m_windowyd;
     }
 
 }
@@ -984,7 +984,7 @@ public class CONVERTER_STRINGTOCOLOR : IValueConverter
 
         // The BrushConverter throws for a string it cannot read as a color, and the cast throws if
         // it yields a brush that is not a SolidColorBrush.
-        return (System.Windows.Media.Color)((System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFromString(tmp)).Color;
+        return ((System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFromString(tmp)).Color;
     }
 
     public object ConvertBack(object value, Type type, object Parameter, System.Globalization.CultureInfo culture)
@@ -1004,7 +1004,7 @@ public class CONVERTER_STRINGTOCOLOR24 :IValueConverter
         string tmp = (string)value;
         if (tmp == null || tmp.Length == 0) return System.Windows.Media.Brushes.Transparent.Color;
 
-        return (System.Windows.Media.Color)((System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFromString(tmp)).Color;
+        return ((System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFromString(tmp)).Color;
     }
 
     public object ConvertBack(object value, Type type, object Parameter, System.Globalization.CultureInfo culture)
