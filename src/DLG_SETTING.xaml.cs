@@ -182,7 +182,7 @@ namespace talrinix
 		}
 
 		//参照ボタンが押された
-		private void BTN_LOGDIR_Click(object sender, RoutedEventArgs e)
+		private void BTN_DIR_Click(object sender, RoutedEventArgs e)
 		{
 			// One handler serves three browse buttons; the button's x:Name picks which folder
 			// field is edited.
@@ -314,7 +314,7 @@ namespace talrinix
         
         //ディレクトリをドロップした
         //どこにドロップされたか判らないので、パラメーターで判定する
-        private void SP_LOGDIR_Drop(object sender, DragEventArgs e)
+        private void SP_DIR_Drop(object sender, DragEventArgs e)
         {
             // One handler serves three drop panels; the panel's x:Name picks the target field.
             if(!(sender is StackPanel))

@@ -227,8 +227,7 @@ namespace talrinix
 			}
 		}
 		/// <summary>
-		/// Holds one of three modes, matching the choices listed at the copy: do not delete, delete
-		/// with a prompt, or delete without a prompt.
+		/// Holds SETTING.DELMODE_DEL (delete) or SETTING.DELMODE_TRASH (move to the recycle bin).
 		/// </summary>
 		private int _dellogmode__;
 		public int m_dellogmode
@@ -429,17 +428,17 @@ namespace talrinix
 			m_tmpdir = App.Setting.m_tmpdir;
 			// 設定ファイル保存先
 			m_settingdir = App.Setting.m_settingdir;
-			// 掲示板リストの状況
+			// 掲示板リストの取得先
 			m_boardurl = App.Setting.m_boardlisturl;
 
 			// open2ch.net用の取得先
 			m_enableopen2ch = App.Setting.m_enableopen2ch;
 			m_boardurlo2 = App.Setting.m_boardlisturlo2;
 
-			// 2ch.net BBSMenu.html
+			// 5ch.net bbsmenu.html
 			m_bbsmenu5ch = App.Setting.m_bbsmenu5ch;
 
-			// スレリストツールチップ
+			// 板一覧ツールチップ
 			m_boardtooltip = App.Setting.m_boardtooltip;
 
 			// 外部ブラウザ利用
@@ -459,11 +458,11 @@ namespace talrinix
 			// 一つのポップアップの格納できる最大レス数
 			m_popupmaxlines = App.Setting.m_popupmaxlines;
 
-			// 書き込み時のプレビュー保存最大数
+			// 書き込み履歴プレビューの最大文字数
 			m_writehistlen = App.Setting.m_writehistprevmax;
-			// ログの削除方法（しない、確認する、確認しない）
+			// ログの削除方法（削除する、ごみ箱に移動する）
 			m_dellogmode = App.Setting.m_dellogmode;
-			// 自動更新時の >>1 への差し込み
+			// 被アンカーの最大取得数と超過時の扱い
 			m_anchortomax = App.Setting.m_anchortomax;
 			m_anchortomaxtype = App.Setting.m_anchortomaxtype;
 			// リード時のプロキシ利用
@@ -509,14 +508,14 @@ namespace talrinix
 				App.Setting.m_tmpdir = m_tmpdir;
 				// 設定ファイル保存先
 				App.Setting.m_settingdir = m_settingdir;
-				// 掲示板リストの状況
+				// 掲示板リストの取得先
 				App.Setting.m_boardlisturl = m_boardurl;
 				// open2ch.net用の取得先
 				App.Setting.m_enableopen2ch = m_enableopen2ch;
 				App.Setting.m_boardlisturlo2 = m_boardurlo2;
-				// 2ch.net BBSMenu.html
+				// 5ch.net bbsmenu.html
 				App.Setting.m_bbsmenu5ch = m_bbsmenu5ch;
-				// スレリストツールチップ
+				// 板一覧ツールチップ
 				App.Setting.m_boardtooltip = m_boardtooltip;
 				// 外部ブラウザ利用
 				App.Setting.m_useextbrowser = m_useextbrowser;
@@ -535,11 +534,11 @@ namespace talrinix
 				// 一つのポップアップの格納できる最大レス数
 				App.Setting.m_popupmaxlines = m_popupmaxlines;
 
-				// 書き込み時のプレビュー保存最大数
+				// 書き込み履歴プレビューの最大文字数
 				App.Setting.m_writehistprevmax = m_writehistlen;
-				// ログの削除方法（しない、確認する、確認しない）
+				// ログの削除方法（削除する、ごみ箱に移動する）
 				App.Setting.m_dellogmode = m_dellogmode;
-				// 自動更新時の >>1 への差し込み
+				// 被アンカーの最大取得数と超過時の扱い
 				App.Setting.m_anchortomax = m_anchortomax;
 				App.Setting.m_anchortomaxtype = m_anchortomaxtype;
 				// リード時のプロキシ利用
@@ -579,9 +578,9 @@ namespace talrinix
 				// スイッチ状態をセット
 				foreach (BOARDENABLELIST c in m_ignorebannerlist[m_ignorebannerlist.Count - 1].m_list)
 				{
-					BOARDDATA k = b.getboardbyid(c.m_boardid);
-					if (k != null)
-						c.m_sw = k.m_ignorebanner;
+					BOARDDATA bd = b.getboardbyid(c.m_boardid);
+					if (bd != null)
+						c.m_sw = bd.m_ignorebanner;
 				}
 			}
 			// Preselects the first BBS so the banner list view has a current item. When there are
@@ -600,14 +599,14 @@ namespace talrinix
 			// board that has vanished since loading is skipped silently, not added.
 			foreach (BOARDENABLEBASE a in m_ignorebannerlist)
 			{
-				SUPPORTBBS r = App.m_boardclass.getsupportbbsbyname(a.m_bbsname);
-				if (r != null)
+				SUPPORTBBS bbs = App.m_boardclass.getsupportbbsbyname(a.m_bbsname);
+				if (bbs != null)
 				{
 					foreach (BOARDENABLELIST c in a.m_list)
 					{
-						BOARDDATA k = r.getboardbyid(c.m_boardid);
-						if (k != null)
-							k.m_ignorebanner = c.m_sw;
+						BOARDDATA bd = bbs.getboardbyid(c.m_boardid);
+						if (bd != null)
+							bd.m_ignorebanner = c.m_sw;
 					}
 				}
 			}

@@ -131,8 +131,7 @@ namespace talrinix
 
             // The version string built here is "z1v version 1.22a": 22 formatted with D2 is "22",
             // and PadLeft(2) leaves two characters unchanged.
-            string s = "z1v version " + 1 + '.' + 22.ToString("D2").PadLeft(2) + "a";
-            Title = s;
+            Title = "z1v version " + 1 + '.' + 22.ToString("D2").PadLeft(2) + "a";
 
             readres();
 
@@ -152,7 +151,6 @@ namespace talrinix
 
         private bool closeapp(bool confirm = false)
         {
-            bool f = true;
             if ( confirm && MessageBox.Show("z1vを終了します。よろしいですか", "z1v",
                  MessageBoxButton.YesNo, MessageBoxImage.None, MessageBoxResult.No) == MessageBoxResult.No ) return false;
 
@@ -185,7 +183,7 @@ namespace talrinix
 	        // Pending UI work is processed before the window finishes closing.
 	        GENERAL.doevents(true);
 
-	        return f;
+	        return true;
         }
 
         private void initvar()
@@ -280,8 +278,7 @@ namespace talrinix
         public void updatemenucheck(LayoutAnchorable dst, MenuItem item, bool change = false)
         {
 	        if(change)  {
-		        bool f = togglewindow(dst.ContentId);
-		        item.IsChecked = f;
+		        item.IsChecked = togglewindow(dst.ContentId);
 		        return;
 	        }
 
@@ -370,8 +367,8 @@ namespace talrinix
 
         private void WINDOW_Loaded(object sender, RoutedEventArgs e)
         {
-            HwndSource hwnd = (HwndSource)PresentationSource.FromVisual(this);
-	        m_hwnd = hwnd.Handle;
+            HwndSource source = (HwndSource)PresentationSource.FromVisual(this);
+	        m_hwnd = source.Handle;
 
             // Each insert goes to position 0, so the items end up in reverse order of the calls.
             // The last call's item appears at the top.
@@ -492,13 +489,13 @@ namespace talrinix
         {
 			DLG_SETTING_VAL val = new DLG_SETTING_VAL();
 			val.copyfromsetting();
-			DLG_SETTING setting = new DLG_SETTING(this, val);
-			setting.ShowDialog();
+			DLG_SETTING dlg = new DLG_SETTING(this, val);
+			dlg.ShowDialog();
 			// The values are copied back after the dialog closes, whatever the dialog returned.
 			val.copytosetting();
         }
 
-        private void MENU_SETTING_APPDIR_Click(object sender, RoutedEventArgs e)
+        private void MENU_TOOL_FOLDER_Click(object sender, RoutedEventArgs e)
         {
             if ( !(sender is  MenuItem) ) return;
             MenuItem item = (MenuItem)sender;
@@ -530,8 +527,8 @@ namespace talrinix
 		private void MENU_TOOL_GREP_Click(object sender, RoutedEventArgs e)
 		{
 			GREPVAL val = new GREPVAL();
-			DLG_GREP setting = new DLG_GREP(this, val);
-			setting.ShowDialog();
+			DLG_GREP dlg = new DLG_GREP(this, val);
+			dlg.ShowDialog();
 		}
 
         //---------------------------

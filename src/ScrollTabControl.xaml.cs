@@ -59,12 +59,12 @@ namespace talrinix
             }
             else if (sender is MenuItem)
             {
-                var btn = (MenuItem)sender;
-                if (btn.Name == "MENU_LIST")
+                var item = (MenuItem)sender;
+                if (item.Name == "MENU_LIST")
                 {
                     // Sized from ActualHeight, which is known only once the item has loaded.
-                    btn.Header = new Image() { Source = ASSIST.m_tabdrop.getsource(), Height = btn.ActualHeight - 2 };
-                    btn.ToolTip = "開いているタブの一覧";
+                    item.Header = new Image() { Source = ASSIST.m_tabdrop.getsource(), Height = item.ActualHeight - 2 };
+                    item.ToolTip = "開いているタブの一覧";
                 }
             }
         }

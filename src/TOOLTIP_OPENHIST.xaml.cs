@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace talrinix {
 	//=================================================================================
-	// 現行スレタブのツールチップ
+	// 既読スレ履歴のツールチップ
 	//=================================================================================
 	public partial class TOOLTIP_OPENHIST : UserControl {
 		public TOOLTIP_OPENHIST() {

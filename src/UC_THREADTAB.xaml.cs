@@ -65,7 +65,7 @@ namespace talrinix
 		private void GRID_LIST_RowLoaded(object sender, RoutedEventArgs e)
 		{
 			// 仮のツールチップ。中身は開くときに決める
-			((DataGridRow)sender).ToolTip = new TOOLTIP_THREAD1();
+			((DataGridRow)sender).ToolTip = new TOOLTIP_THREAD_NOLOG();
 		}
 
 		private void GRID_LIST_ToolTipOpening(object sender, ToolTipEventArgs e)
@@ -76,9 +76,9 @@ namespace talrinix
 				return;
 			// ログがあれば取得・書込日時、なければスレッド番号
 			if (data.islogged())
-				row.ToolTip = new TOOLTIP_THREAD0() { DataContext = data };
+				row.ToolTip = new TOOLTIP_THREAD_LOGGED() { DataContext = data };
 			else
-				row.ToolTip = new TOOLTIP_THREAD1() { DataContext = data };
+				row.ToolTip = new TOOLTIP_THREAD_NOLOG() { DataContext = data };
 		}
 
 		private void contextmenu_onignore(object sender, RoutedEventArgs e)		// スレッドを無視

@@ -76,9 +76,9 @@ namespace talrinix
     public class DLG_COLORPICKER_VAL : VMBASE
     {
         ///-------------------------------------------------------------------
-        /// <summary>生成データ</summary>
+        /// <summary>trueならＯＫ</summary>
         ///-------------------------------------------------------------------
-        public bool m_ok;   //生成データ
+        public bool m_ok;   //trueならＯＫ
 
         ///-------------------------------------------------------------------
         /// <summary>色</summary>

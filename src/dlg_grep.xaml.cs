@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 namespace talrinix
 {
-	public partial class DLG_GREP : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+	public partial class DLG_GREP : System.Windows.Window
 	{
 
 		/// <summary>

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace talrinix
 {
-	public partial class DLG_NEWFAVDIR : Window, System.Windows.Markup.IComponentConnector
+	public partial class DLG_NEWFAVDIR : Window
 	{
 		public DLG_NEWFAVDIR_VAL	m_val;
 		private FAVORITE	m_parent;

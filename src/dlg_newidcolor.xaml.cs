@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace talrinix
 {
-	public partial class DLG_NEWIDCOLOR : System.Windows.Window, System.Windows.Markup.IComponentConnector
+	public partial class DLG_NEWIDCOLOR : System.Windows.Window
 	{
 
 		public IDCOLORDATA			m_val { get; set; }

@@ -4,10 +4,10 @@ using System.Windows.Controls;
 
 namespace talrinix {
 	//=================================================================================
-	// スレ一覧０のツールチップ
+	// スレ一覧のツールチップ（ログあり: 取得・書込日時）
 	//=================================================================================
-	public partial class TOOLTIP_THREAD0 : UserControl {
-		public TOOLTIP_THREAD0() {
+	public partial class TOOLTIP_THREAD_LOGGED : UserControl {
+		public TOOLTIP_THREAD_LOGGED() {
 			InitializeComponent();
 		}
 	}

@@ -4,10 +4,10 @@ using System.Windows.Controls;
 
 namespace talrinix {
 	//=================================================================================
-	// スレ一覧１のツールチップ（スレ番号を含む）
+	// スレ一覧のツールチップ（ログなし: スレ番号を含む）
 	//=================================================================================
-	public partial class TOOLTIP_THREAD1 : UserControl {
-		public TOOLTIP_THREAD1() {
+	public partial class TOOLTIP_THREAD_NOLOG : UserControl {
+		public TOOLTIP_THREAD_NOLOG() {
 			InitializeComponent();
 		}
 	}
