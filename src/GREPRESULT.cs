@@ -106,7 +106,7 @@ namespace talrinix
         /// <param name="datno">datno</param>
         /// <param name="title">スレタイ</param>
         /// <param name="resno">レス番号</param>
-        /// <param name="createtime">datnoを数字から日付に</param>
+        /// <param name="createtime">日時の文字列（呼び出し側が作る）</param>
         /// <param name="res">レス本文</param>
         public GREPRESULT(string bbsname,string boardid, ulong datno, string title, int resno,string createtime,string res)
         {

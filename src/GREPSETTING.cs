@@ -120,11 +120,11 @@ namespace talrinix
         /// <summary>
         /// 文字列型のコンストラクタ
         /// </summary>
-        /// <param name="mes">検索パターン</param>
+        /// <param name="pattern">検索パターン</param>
         /// <param name="isregular"></param>
-        public GREPHIST(string mes, bool isregular)
+        public GREPHIST(string pattern, bool isregular)
         {
-            m_searchpattern = mes;
+            m_searchpattern = pattern;
             m_isregular = isregular;
         }
 

@@ -394,8 +394,8 @@ namespace talrinix
 		// 板情報返却
 		public string getbbsname() { return this.m_bbsname; }															// 自分が属するBBS名
 		public string getboardid() { return m_boardid; }																// 板ID
-		public string getboardname( bool ngw ) { string retstr = (ngw) ? NGWORD.ngwboardname( m_bbsname, m_boardname ) : m_boardname; return retstr; }		// 板名
-		public string getservername( bool ngw ) { string retstr = ( ngw ) ? NGWORD.ngwservername( m_bbsname, m_servername ) : m_servername; return retstr; }	// サーバー名
+		public string getboardname( bool ngw ) { return ngw ? NGWORD.ngwboardname( m_bbsname, m_boardname ) : m_boardname; }		// 板名
+		public string getservername( bool ngw ) { return ngw ? NGWORD.ngwservername( m_bbsname, m_servername ) : m_servername; }	// サーバー名
 		public string geturl() { return m_url; }																		// URL
 
 		// ★表示モードに対する表示文字列を更新させる（ボタン押下時）

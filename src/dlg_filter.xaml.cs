@@ -95,23 +95,23 @@ namespace talrinix
         private bool isvalidate()
         {
             bool rc = false;
-            int cid;
+            int mode;
             string errmsg = null;
 
             //数値検査
-            cid = m_val.getmode();
+            mode = m_val.getmode();
             // A negative mode is rejected without a message box.
-            if (cid < 0)
+            if (mode < 0)
             {
                 return false;
             }
-            switch (cid)
+            switch (mode)
             {
-                case 0:          //ログ取得済み -> OK
+                case FILTER.FILTER_THREADNAME:          //スレッド名 -> OK
                     rc = true;
                     break;
 
-                case 2:         //datNoの検索
+                case FILTER.FILTER_THREADDATN:         //datNoの検索
                     ulong from;
                     rc = ulong.TryParse(m_val.m_datfromstr, out from);
                     if (rc == false)
@@ -157,7 +157,7 @@ namespace talrinix
         }
 
         ///-------------------------------------------------------------------
-        /// <summary>検索ENTRYを返す</summary>
+        /// <summary>検索履歴に加えてＯＫとする</summary>
         ///-------------------------------------------------------------------
         private void setsearchflag()
         {
@@ -210,7 +210,7 @@ namespace talrinix
                         this.Left = 0;
                         this.Top = 0;
                         break;
-                    case MENU_INITPOSSIZE:      //位置初期化
+                    case MENU_INITPOSSIZE:      //位置とサイズ初期化
                         this.Left = 0;
                         this.Top = 0;
                         // Keep in step with Width and Height in the XAML, so that the reset

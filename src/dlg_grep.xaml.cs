@@ -200,7 +200,7 @@ namespace talrinix
 		}
 
 		///////////////////////////////////////////////////////////////////////////////////////
-		// get rightcursor attended data
+		// 右クリックされた行のデータを得る
 		///////////////////////////////////////////////////////////////////////////////////////
 		private GREPRESULT getgrepresultfromrow(object sender)
 		{
@@ -392,8 +392,8 @@ namespace talrinix
 		///////////////////////////////////////////////////////////////////////////////////////
 
 		public static List<INTSTRING> tbl_searchtype	= new List<INTSTRING>() {
-			new INTSTRING(0, "タイトルで検索"),
-			new INTSTRING(1, "本文検索"),
+			new INTSTRING(GREPVAL.TYPE_TITLE, "タイトルで検索"),
+			new INTSTRING(GREPVAL.TYPE_RES, "本文検索"),
 		};
 
 	}
@@ -449,20 +449,20 @@ namespace talrinix
 			if (value == null || value.Length < 4) { return ""; }
 			if (!(value[0] is string) || !(value[1] is string) || !(value[2] is string)) { return ""; }
 
-			string	s	= (string)value[0];
-			string	t	= (string)value[1];
-			string	d	= (string)value[2];
-			string	b	= (value[3] == null ? null : (value[3] is string ? (string)value[3] : null));
+			string	bbsname	= (string)value[0];
+			string	title	= (string)value[1];
+			string	boardid	= (string)value[2];
+			string	body	= (value[3] == null ? null : (value[3] is string ? (string)value[3] : null));
 
 			/* タイトルのNGワード */
-			t	= NGWORD.ngwtitle(t, s, true);
-			if (b == null) { return t; }
+			title	= NGWORD.ngwtitle(title, bbsname, true);
+			if (body == null) { return title; }
 
 			/* NGworded body */
 			string	nb;
-			NGWORD.ngword(b, s, d, 4, out nb);
+			NGWORD.ngword(body, bbsname, boardid, NGWORD.PLACE_WRITERES, out nb);
 
-			return	t + "\n\n" + nb;
+			return	title + "\n\n" + nb;
 		}
 
 		/* 逆変換です */

@@ -61,7 +61,7 @@ namespace talrinix
     /// Volatile because these are polled in the search loops while the flags are set from
     /// elsewhere. While m_pause is true the loops sleep; m_abort ends a pause and stops the search.
     /// </summary>
-    public volatile bool m_pause;   //grep中断フラグ
+    public volatile bool m_pause;   //grep一時停止フラグ
     public volatile bool m_abort;   //grep中断フラグ
     public bool m_modified;         //リスト再構築要求フラグ
     public BOARDENABLELIST m_preselect;     //dlgでの初期設定板
@@ -254,7 +254,7 @@ namespace talrinix
       }
     }
 
-    //比較して変わっていたらtrue
+    //変更されていたらtrue
     public bool ismodified()
     {
       return m_modified;
@@ -470,7 +470,7 @@ namespace talrinix
       }
 
       //dat形式
-      //取得番号<>取得時間<>取得時間（日本時間）<>本文<>タイトル(最初の一回のみ)
+      //名前<>メール<>日付・ID<>本文<>タイトル(最初の一回のみ)
       int lineno = 0;
       string title = null;
       bool getted = false;
@@ -610,8 +610,8 @@ namespace talrinix
             //本文検索
             m_list.Add(new GREPRESULT(bbsname, boardid, datno, title, resno, datetime, h.m_string));
           }
-          // This count only advances on a match, so the message loop is pumped after the 99th,
-          // 199th and so on matching post.
+          // The check runs only on a match, so the message loop is pumped when a matching post
+          // is the 99th, 199th and so on in the thread.
           if ((resno % 100) == 99)
           {
             System.Threading.Thread.Sleep(1);
