@@ -43,8 +43,8 @@ namespace talrinix
 			info.Clear();
 			//
 			int n = url.IndexOf("//");
-			// "//" must come right after "http:" or "https:" (index 5 or 6); any other scheme is
-			// rejected.
+			// "//" must come at index 5 or 6, as after "http:" or "https:"; only that position is
+			// checked, not the scheme name.
 			if (n != "http:".Length && n != "https:".Length)
 			{
 				return false;
@@ -419,7 +419,7 @@ namespace talrinix
 		}
 
 		/// <summary>
-		/// リソース場祖を返却・作成
+		/// リソース場所を返却・作成
 		/// </summary>
 		/// <returns></returns>
 		public static string getresdir()
@@ -450,11 +450,11 @@ namespace talrinix
 		}
 
 		/// <summary>
-		/// HttpWebReqeustラッパ
+		/// HttpWebRequestラッパ
 		/// </summary>
 		/// <param name="url">取得URL</param>
-		/// <param name="targetfile">保存ファイル相対名 / isboards==true時は無視する</param>
-		/// <param name="isdat">ダウンロードするデータがdatファイルかどうか / trueの場合、差分取得を行う / isboards==true時は無視する</param>
+		/// <param name="targetfile">保存ファイル相対名</param>
+		/// <param name="isdat">ダウンロードするデータがdatファイルかどうか / trueの場合、差分取得を行う</param>
 		/// <param name="info">サーバ応答及びエラー情報</param>
 		/// <param name="enableretry">ステータスの各エラー時ユーザ確認のうえリトライを行う</param>
 		/// <returns></returns>
@@ -993,7 +993,7 @@ namespace talrinix
 		}
 
 		/// <summary>
-		/// 現在あるdatファイルをバックアップしあぼーんされた状混で対応する
+		/// 現在あるdatファイルをバックアップしあぼーんされた状態に対応する
 		/// </summary>
 		private static bool readhtml_backupdat(string targetfile, WEBINFO info)
 		{

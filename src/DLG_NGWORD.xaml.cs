@@ -434,7 +434,7 @@ namespace talrinix
 
 
 	/// <summary>
-	/// 適用部分がHN・日時・IDor・メールに入っていればチェックOnにする
+	/// 適用部分がHN・日時・ID・メールに入っていればチェックOnにする
 	/// </summary>
 	public class CONVERTER_CHK_ID_ISCHECKED : System.Windows.Data.IValueConverter
 	{

@@ -1744,8 +1744,8 @@ namespace talrinix
 			if(clear) TB_POPUP.Text = "";
 			if(range == null || range.Count == 0) return;
 			
-			int LINECOUNT = 0;
-			int MAXLINES = App.Setting.m_popupmaxlines;
+			int linecount = 0;
+			int maxlines = App.Setting.m_popupmaxlines;
 
 			foreach(var negi in range)
 			{
@@ -1753,7 +1753,7 @@ namespace talrinix
 				if(!first)
 				{
 					TB_POPUP.Inlines.Add("\n");
-					LINECOUNT++; if(MAXLINES > 0 && LINECOUNT >= MAXLINES ) return;
+					linecount++; if(maxlines > 0 && linecount >= maxlines ) return;
 				}
 				first = false;
 				
@@ -1777,7 +1777,7 @@ namespace talrinix
 				{
 					TB_POPUP.Inlines.Add(new Run(" BE:" + htmlbe){Foreground = Brushes.ForestGreen, FontWeight = FontWeights.Bold});
 				}
-				TB_POPUP.Inlines.Add("\n"); LINECOUNT++; if(MAXLINES > 0 && LINECOUNT >= MAXLINES ) return;
+				TB_POPUP.Inlines.Add("\n"); linecount++; if(maxlines > 0 && linecount >= maxlines ) return;
 				
 				formed = htmlres;
 				formed = formed.Replace("<br>", "\n");
@@ -1786,14 +1786,14 @@ namespace talrinix
 				formed = formed.Replace("&nbsp;", " ");
 				formed = formed.Replace("&copy;", "&#xA9;");
 				
-				if(MAXLINES > 0)
+				if(maxlines > 0)
 				{
 					for(int myloop = 0; myloop < formed.Length; ++myloop)
 					{
 						if(formed[myloop] == '\n')
 						{
-							LINECOUNT++;
-							if(LINECOUNT >= MAXLINES)
+							linecount++;
+							if(linecount >= maxlines)
 							{
 								formed = formed.Remove(myloop);
 								break;

@@ -23,7 +23,7 @@ namespace talrinix {
 		RESPANE m_respane;
 		THREADPANE m_threadpane;
 
-		// sendlog.xmlファイル名 (.xmlは除く) 
+		// sendlog.xml / sendlog.txt のファイル名 (拡張子は除く) 
 		const string FILE_SENDLOG = "sendlog";
 
 		// 書き込み成功チェック文字列 

@@ -605,7 +605,7 @@ namespace talrinix
         /// <returns></returns>
         public THREADHIST_DATA searchnewerhist(string bbsname, string boardid, ulong datno)
         {
-            THREADHIST_DATA thf = null;
+            THREADHIST_DATA found = null;
 
             foreach (THREADHIST_DATA col in m_list)
             {
@@ -621,10 +621,10 @@ namespace talrinix
                 {
                     continue;
                 }
-                thf = col;
+                found = col;
                 break;
             }
-            return thf;
+            return found;
         }
 
         /// <summary>
@@ -635,15 +635,15 @@ namespace talrinix
         /// <returns></returns>
         public bool colordialog(THREADHIST_DATA tgt)
         {
-            DLG_COLORPICKER_VAL dt = new DLG_COLORPICKER_VAL(tgt.m_colorstr);
-            DLG_COLORPICKER dlg = new DLG_COLORPICKER(dt);
+            DLG_COLORPICKER_VAL val = new DLG_COLORPICKER_VAL(tgt.m_colorstr);
+            DLG_COLORPICKER dlg = new DLG_COLORPICKER(val);
             dlg.ShowDialog();
 
-            if (dt.m_ok == false)
+            if (val.m_ok == false)
             {
                 return false;
             }
-            tgt.m_colorstr = dt.m_color;
+            tgt.m_colorstr = val.m_color;
             return true;
         }
 

@@ -233,7 +233,7 @@ public partial class UC_OPENHIST : UserControl
 		App.m_threadpane.openboard(threadhist.m_bbsname, threadhist.m_boardid);
 		}
 
-	private void DG_OPENHIST_Loaded(object sender, RoutedEventArgs e)
+	private void DG_OPENHIST_RowLoaded(object sender, RoutedEventArgs e)
 		{
 		if (!(sender is DataGridRow))
 			return;

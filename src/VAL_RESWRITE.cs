@@ -166,7 +166,7 @@ namespace talrinix
             m_nowlen = 0;
             // An empty post still counts as one line.
             m_nowline = 1;
-            // 文字数はど黒でいいや
+            // 文字数の色は黒でいいや
             m_nowlencolor = m_nowlinecolor = Brushes.Black;
 
             // 初期化

@@ -144,7 +144,7 @@ namespace talrinix {
 		private void WINDOW_Loaded(object sender , RoutedEventArgs e) {
 			// Thread pane buttons are refreshed on open and again on close.
 			App.m_threadpane.updateuibutton(false);
-			// A null caption with id 0 presumably adds a separator ahead of the two reset entries.
+			// A null caption with id 0 adds a separator; each entry goes to the top of the menu.
 			GENERAL.addtitlebarmenu(this , null , 0);
 			GENERAL.addtitlebarmenu(this , "ウィンドウ初期化(位置とサイズ)" , MENU_INITPOSSIZE);
 			GENERAL.addtitlebarmenu(this , "ウィンドウ初期化(位置のみ)" , MENU_INITPOS);
@@ -259,7 +259,7 @@ namespace talrinix {
 		}
 
 		/// <summary>
-		/// TABキー入力  
+		/// キー入力 (Ctrl+P, Ctrl+Enter)  
 		/// </summary>
 		/// <param name="sender">イベントオブジェクト</param>
 		/// <param name="e">引数</param>
@@ -289,7 +289,7 @@ namespace talrinix {
 		}
 
 		/// <summary>
-		/// SAGメール  
+		/// sageメール  
 		/// </summary>
 		/// <param name="sender">イベントオブジェクト</param>
 		/// <param name="e">引数</param>
