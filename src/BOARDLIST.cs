@@ -566,7 +566,7 @@ namespace talrinix
                 m_val.m_boardhist.Remove(searchtext);
             }
             m_val.m_boardhist.Insert(0, searchtext);
-            m_ui.CMB_THREADSEARCH.Text = searchtext;
+            m_ui.CMB_BOARDSEARCH.Text = searchtext;
             int i, listline;
             //------------------------------------------------------------
             //

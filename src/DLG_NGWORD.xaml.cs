@@ -85,7 +85,7 @@ namespace talrinix
 
 			
 			DGC_ENABLE.Header = "有効";
-			DGC_NGW.Header = "定義名";
+			DGC_TITLE.Header = "定義名";
 
 			//ツールチップの表示
 			GRP_TARGETBOARD.ToolTip = "全て非選択の場合、全板が対象となります";

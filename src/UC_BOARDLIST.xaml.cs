@@ -70,7 +70,7 @@ namespace talrinix
 
 			// The search history list is bound directly, so entries added to m_boardhist elsewhere
 			// show up in the combo without a refresh.
-			CMB_THREADSEARCH.ItemsSource = m_val.m_boardhist;		// 検索ログを登録
+			CMB_BOARDSEARCH.ItemsSource = m_val.m_boardhist;		// 検索ログを登録
 			CMB_BOARD.ItemsSource = val.m_supportbbs;					// サポートBBSリストを設定
 			CMB_DISPMODE.ItemsSource = m_boarddispmodelist;
 			this.DataContext = m_val;	// after the lists, so the bound selections are found among the items
@@ -94,7 +94,7 @@ namespace talrinix
 			// ツールチップの設定
 			CMB_BOARD.ToolTip =  "対象掲示板の切り替え";
 			CMB_DISPMODE.ToolTip =  "板一覧の表示内容を切り替えます";
-			CMB_THREADSEARCH.ToolTip =  "板一覧より検索する文字を入力します\n(検索対象は右のサブメニューより選択します)";
+			CMB_BOARDSEARCH.ToolTip =  "板一覧より検索する文字を入力します\n(検索対象は右のサブメニューより選択します)";
 			BTN_SEARCHUP.ToolTip = "現在の選択アイテムから上方検索";
 			BTN_SEARCHDW.ToolTip = "現在の選択アイテムから下方検索";
 			MENU_OPTION.ToolTip = "検索オプションの設定";
@@ -551,7 +551,7 @@ namespace talrinix
 		{
 			BOARDDATA start = getselected();							// スタート地点の取得
 			// The last argument is passed as true by all three search entry points.
-			m_parent.search( CMB_THREADSEARCH.Text, start, true, true );
+			m_parent.search( CMB_BOARDSEARCH.Text, start, true, true );
 		}
 
 		//.............................................................................
@@ -560,13 +560,13 @@ namespace talrinix
 		private void BTN_SEARCHDW_Click( object sender, RoutedEventArgs e )
 		{
 			BOARDDATA start = getselected();							// スタート地点の取得
-			m_parent.search( CMB_THREADSEARCH.Text, start, false, true );
+			m_parent.search( CMB_BOARDSEARCH.Text, start, false, true );
 		}
 
 		//.............................................................................
 		// 検索コンボでリターンが入力されたならば、検索を発生させる
 		//.............................................................................
-		private void CMB_THREADSEARCH_KeyDown( object sender, KeyEventArgs e )
+		private void CMB_BOARDSEARCH_KeyDown( object sender, KeyEventArgs e )
 		{
 			if( e.Key != Key.Return )
 			{
@@ -575,7 +575,7 @@ namespace talrinix
 
 			BOARDDATA start = getselected();							// スタート地点の取得
 			// Enter searches downward and Shift+Enter searches upward, matching the two buttons.
-			m_parent.search( CMB_THREADSEARCH.Text, start, GENERAL.isshift(), true );
+			m_parent.search( CMB_BOARDSEARCH.Text, start, GENERAL.isshift(), true );
 		}
 	}
 
