@@ -180,7 +180,7 @@ namespace talrinix
 			}
 			// The date/ID flag covers two bits (0x0010 and 0x0040) and is set when either one is
 			// present.
-			ushort dateid = NGWORD.PLACE_HANDLENAME + NGWORD.PLACE_IDTIME;
+			ushort dateid = (NGWORD.PLACE_HANDLENAME | NGWORD.PLACE_IDTIME);
 			if((place & dateid) != 0)
 			{
 				m_tgthndateid = true;
@@ -216,7 +216,7 @@ namespace talrinix
 			if(m_tgthndateid)
 			{
 				// Sets both date/ID bits so that convtarget reads the flag back as set.
-				place |= NGWORD.PLACE_HANDLENAME + NGWORD.PLACE_IDTIME;
+				place |= (NGWORD.PLACE_HANDLENAME | NGWORD.PLACE_IDTIME);
 			}
 			if(m_tgtres)
 			{
